@@ -1,0 +1,16 @@
+using _Common.Controls;
+using _Common.Data;
+using _Common.Survey.PELTELIN.MainForm;
+using _Common.Dbase;
+using _Common.Survey.ApplicationData;
+
+namespace _Common.Survey.PELTELIN
+{
+    class _Application : _Common.Survey._Application
+    {
+        /// <summary>
+        /// Hides the base MainForm with this variant's form type.
+        /// </summary>
+        internal _MainForm MainForm;
+    }
+}
