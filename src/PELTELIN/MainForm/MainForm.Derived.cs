@@ -561,6 +561,8 @@ namespace _Common.Survey.PELTELIN.MainForm
                 ClearAllMobileControls();
 
                 i.ClearActiveIDs();
+                i.ActiveRemarkRefTable = i.Data.Segments.TableID;
+                i.ActiveRemarkRefID = i.ActiveSegmentID;
 
                 EFB_Untitled = true;
                 EFB_Filepath = newpath;
@@ -618,10 +620,10 @@ namespace _Common.Survey.PELTELIN.MainForm
 
                 i.Data.ChangeConnection(newfilepath);
 
+                EFB_Filepath = newfilepath;
+
                 EFB_Untitled = false;
 
-                // EFB_Filepath is not changed to the new path here, so these checks and the title
-                // still use the previous file name.
                 if (EFB_Filepath.ToLower() == "untitled")
                 {
                     EFB_Untitled = true;
