@@ -1,6 +1,6 @@
 // Stand-in for SQL Server CE over SQLite: System.Data.SqlServerCe.SqlCeCommand runs its SQL text
-// through Mono.Data.Sqlite. Readers and result sets take all their rows at once, so no SQLite
-// statement stays open after a call.
+// through Mono.Data.Sqlite. Readers and result sets take all their rows at their first read, so
+// no SQLite statement stays open after a call.
 using System;
 using Mono.Data.Sqlite;
 
@@ -39,10 +39,7 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public SqlCeDataReader ExecuteReader()
         {
-            using (SqliteCommand command = CreateSqliteCommand())
-            {
-                return new SqlCeDataReader(command);
-            }
+            return new SqlCeDataReader(CreateSqliteCommand());
         }
 
         /// <summary>
@@ -51,10 +48,7 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public SqlCeResultSet ExecuteResultSet(ResultSetOptions options)
         {
-            using (SqliteCommand command = CreateSqliteCommand())
-            {
-                return new SqlCeResultSet(connection, command);
-            }
+            return new SqlCeResultSet(connection, CreateSqliteCommand());
         }
 
         internal SqliteCommand CreateSqliteCommand()

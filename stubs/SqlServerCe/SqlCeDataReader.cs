@@ -1,6 +1,6 @@
-// Stand-in for SQL Server CE over SQLite: System.Data.SqlServerCe.SqlCeDataReader holds the rows
-// of its query in memory, taken when it is created, so any number of readers can be open on one
-// connection while others write.
+// Stand-in for SQL Server CE over SQLite: System.Data.SqlServerCe.SqlCeDataReader takes all the
+// rows of its query into memory at its first read, so any number of readers can be open on one
+// connection while others write, and no SQLite statement stays open.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,13 +17,19 @@ namespace System.Data.SqlServerCe
     {
         internal readonly string[] Names;
         private readonly Type[] types;
-        internal readonly List<object[]> Rows = new List<object[]>();
+        // The query, until its rows are taken.
+        private SqliteCommand command;
+        private List<object[]> rows;
         internal int Position = -1;
         private bool closed;
 
+        /// <summary>
+        /// Takes the reader over the command, which it disposes; the query runs at the first read.
+        /// </summary>
         internal SqlCeDataReader(SqliteCommand command)
         {
-            using (SqliteDataReader reader = command.ExecuteReader())
+            this.command = command;
+            using (SqliteDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly))
             {
                 Names = new string[reader.FieldCount];
                 types = new Type[reader.FieldCount];
@@ -32,13 +38,53 @@ namespace System.Data.SqlServerCe
                     Names[i] = reader.GetName(i);
                     types[i] = reader.GetFieldType(i);
                 }
-                while (reader.Read())
-                {
-                    object[] row = new object[reader.FieldCount];
-                    reader.GetValues(row);
-                    Rows.Add(row);
-                }
             }
+        }
+
+        /// <summary>
+        /// The rows of the query, run at the first use.
+        /// </summary>
+        internal List<object[]> Rows
+        {
+            get
+            {
+                if (rows == null)
+                {
+                    rows = new List<object[]>();
+                    using (SqliteDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            object[] row = new object[reader.FieldCount];
+                            reader.GetValues(row);
+                            rows.Add(row);
+                        }
+                    }
+                    DropCommand();
+                }
+                return rows;
+            }
+        }
+
+        /// <summary>
+        /// Adds a row written through this reader and stands on it. Before the first read the
+        /// query is not run any more: the reader then holds only the rows added.
+        /// </summary>
+        internal void Append(object[] row)
+        {
+            if (rows == null)
+            {
+                rows = new List<object[]>();
+                DropCommand();
+            }
+            rows.Add(row);
+            Position = rows.Count - 1;
+        }
+
+        private void DropCommand()
+        {
+            command.Dispose();
+            command = null;
         }
 
         /// <summary>
@@ -85,6 +131,10 @@ namespace System.Data.SqlServerCe
 
         public override void Close()
         {
+            if (command != null)
+            {
+                DropCommand();
+            }
             closed = true;
         }
 

@@ -59,9 +59,8 @@ namespace System.Data.SqlServerCe
 
             using (SqlCeCommand select = new SqlCeCommand("SELECT * FROM \"" + table + "\" WHERE ID = last_insert_rowid()", connection))
             {
-                Rows.Add(select.ExecuteReader().Rows[0]);
+                Append(select.ExecuteReader().Rows[0]);
             }
-            Position = Rows.Count - 1;
             changed.Clear();
         }
 
