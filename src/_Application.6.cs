@@ -23,7 +23,7 @@ namespace _Common.Survey
     {
       // The progress bar is shown on the current mobile control, so the switchboard must be made
       // current before the bar is requested.
-      this.MainForm.ShowMobileControl("Switchboard", WaitCursor:false);
+      this.MainForm.ShowMobileControl("Switchboard", set_focus:false);
       this.PBar = this.MainForm.CurrentMobileControl.ShowProgressBar();
 
       LandXML12 LandXMLDoc = new LandXML12(this);

@@ -1,8 +1,6 @@
 using System;
 using System.Xml;
 using _Common.Controls;
-using _Common.Data;
-using _Common.Dbase;
 using _Common.Survey.ApplicationData;
 using _Common.Survey.MainForm;
 

@@ -1,7 +1,5 @@
 using _Common.Controls;
-using _Common.Data;
 using _Common.Survey.PELTELIN.MainForm;
-using _Common.Dbase;
 using _Common.Survey.ApplicationData;
 
 namespace _Common.Survey.PELTELIN

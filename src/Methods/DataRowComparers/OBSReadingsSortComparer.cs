@@ -3,7 +3,6 @@ namespace _Common.Survey.Methods.DataRowComparers {
     using System.Collections.Generic;
     using System.Data;
 
-    using _Common.Methods;
 
     /// <summary>
     /// IComparer for rows in an OBSReadings table
@@ -14,9 +13,9 @@ namespace _Common.Survey.Methods.DataRowComparers {
     /// Application.HorizontalGeometryHelpers.ShowHideOnPointTRAVList
     /// Application.HorizontalGeometryHelpers.ShowHideOnScreenObsList
     internal class OBSReadingsSortComparer : IComparer<DataRow> {
-        private _Survey.PELTELIN._Application App;
+        private _Common.Survey._Application App;
 
-        internal OBSReadingsSortComparer(_Survey.PELTELIN._Application app) {
+        internal OBSReadingsSortComparer(_Common.Survey._Application app) {
             this.App = app;
         }
 

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using _Common.Survey.PELTELIN.MainForm.MobileControls;
 using _Common.Survey.MainForm;
 using _Common.Survey.Helpers;
-using _Common.Survey.ObservationSession;
 
 namespace _Common.Survey.PELTELIN.MainForm
 {

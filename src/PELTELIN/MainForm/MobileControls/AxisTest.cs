@@ -6,13 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using _Common;
 using _Common.Survey;
-using _Common.Survey.Calibration;
-using _Common.Survey.CalibrationAngle;
-using _Common.Survey.CalibrationPoint;
-using _Common.Survey.GeneralFunctions;
-using _Common.Survey.TestAngles;
-using _Common.Surveybase;
-using _Common.Mobile;
 
 using _Common.Survey.Polling;
 

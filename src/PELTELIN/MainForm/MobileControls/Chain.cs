@@ -9,21 +9,9 @@ using System.Drawing;
 using System.Text;
 using System.Xml;
 using System.Data.SqlServerCe;
-using _Base.Layouts;
 using _Common.Controls;
-using _Common.Database;
-using _Common.HHControls;
-using _Common.HelperClasses;
-using _Common.Layouts;
-using _Common.Lists;
-using _Common.Objects;
 using _Common.Survey.PELTELIN;
-using _Common.Survey.PELTELIN.HelperClasses;
-using _Common.Survey.PELTELIN.HHControls;
-using _Common.Survey.PELTELIN.Lists;
-using _Common.Survey.MainForm.Layouts;
 using _Common.Survey.MainForm.MobileControls;
-using _Common.Survey.MainForm.Objects_SQLCE;
 
 namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 {

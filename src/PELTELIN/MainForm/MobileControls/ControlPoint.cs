@@ -5,7 +5,6 @@ using System.Data.SqlServerCe;
 using System.Drawing;
 using System.Windows.Forms;
 using _Common.Survey;
-using _Common.Survey.Data_Locate;
 using _Common.Survey.MainForm;
 using _Common.Survey.MainForm.MobileControls;
 

@@ -4,7 +4,6 @@ using System.Data.SqlServerCe;
 using System.Drawing;
 using System.Windows.Forms;
 
-using _Common.Xml;
 
 namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 {

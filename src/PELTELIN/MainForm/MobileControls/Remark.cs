@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlServerCe;
 using System.Drawing;
 using System.Windows.Forms;
-using _Common.Xml;
 
 namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 {

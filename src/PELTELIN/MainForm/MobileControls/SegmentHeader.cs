@@ -6,9 +6,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Data.SqlServerCe;
 using _Common.Survey;
-using _Common.Survey.GeomUtil;
 using _Common.Survey.MainForm.MobileControls;
-using _Common.Survey.Graph2DUtil;
 
 namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 {

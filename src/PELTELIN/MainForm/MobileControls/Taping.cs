@@ -2,10 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Data;
-using _Common.Station;
 using _Common.Survey;
 using System.Data.SqlServerCe;
-using _Common.Equipment;
 
 namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 {
@@ -854,10 +852,10 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     App.Data.Setups.SetDateTime(NewRec, "TimeStamp", TimeStamp);
                     App.Data.Setups.SetDouble(NewRec, "InstrumentHeight", 0.0);
                     tmpLogMsg = "Commit New TapeSetup Record";
-                    // KeyValuePropagationRequest fills the generated ID back into the result set,
+                    // PositionOnInsertedRow leaves the result set on the inserted row,
                     // so the new setup ID can be read straight after the insert and used as
                     // Setup_ID for both observations.
-                    SetupRS.Insert(NewRec, DbInsertOptions.KeyValuePropagationRequest);
+                    SetupRS.Insert(NewRec, DbInsertOptions.PositionOnInsertedRow);
                     tmpLogMsg = "Get New TapeSetup Record ID";
                     LoadedSetupID = App.Data.Setups.GetString(SetupRS, "ID");
                     int nSetupID = 0;
@@ -877,7 +875,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                         // The backsight observation must be inserted before the foresight one.
                         // PageLoad and the update path both take the first observation of a setup
                         // as the backsight.
-                        ObsRS.Insert(urObs, DbInsertOptions.KeyValuePropagationRequest);
+                        ObsRS.Insert(urObs, DbInsertOptions.PositionOnInsertedRow);
                         tmpLogMsg = "Get New Backsight Record ID";
                         string bksht_obs_id = App.Data.Observations.GetString(ObsRS, "ID");
                         tmpLogMsg = "New Backsight Reading Record";
@@ -896,7 +894,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                         App.Data.ObservationReadings.SetInteger(NewRec2, "HorizMin", 0);
                         App.Data.ObservationReadings.SetDouble(NewRec2, "HorizSec", 0.0);
                         tmpLogMsg = "Commit New Backsight Reading Record";
-                        RS.Insert(NewRec2, DbInsertOptions.KeyValuePropagationRequest);
+                        RS.Insert(NewRec2, DbInsertOptions.PositionOnInsertedRow);
                         tmpLogMsg = "Save Foresight Point Values";
                         _Common.Survey._Application.PointAttributes point_attributes;
                         point_attributes = new _Common.Survey._Application.PointAttributes();
@@ -921,7 +919,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                         App.Data.Observations.SetInteger(urObs, "Setup_ID", LoadedSetupID);
                         App.Data.Observations.SetInteger(urObs, "Point_ID", fs_point_id);
                         tmpLogMsg = "Commit New Foresight Observation Record";
-                        ObsRS.Insert(urObs, DbInsertOptions.KeyValuePropagationRequest);
+                        ObsRS.Insert(urObs, DbInsertOptions.PositionOnInsertedRow);
                         tmpLogMsg = "Get New Foresight Observation ID";
                         string fs_obs_id = App.Data.Observations.GetString(ObsRS, "ID");
                         int orient_deg = 0;
@@ -957,7 +955,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                         App.Data.ObservationReadings.SetDouble(NewRec2, "Distance", txtDistance.Text);
                         App.Data.ObservationReadings.SetString(NewRec2, "DistanceType", "H");
                         tmpLogMsg = "Commit New Foresight Reading Record";
-                        RS.Insert(NewRec2, DbInsertOptions.KeyValuePropagationRequest);
+                        RS.Insert(NewRec2, DbInsertOptions.PositionOnInsertedRow);
                         //Release the recordsets
                         tmpLogMsg = "Cleanup New Reading";
                         App.Data.CloseAndDispose(RS);

@@ -11,7 +11,7 @@ namespace APP.Mobile.CE50.MainForm
 	/// </summary>
 	internal class MainForm : _MainForm
 	{
-	    internal MainForm(Application app) : base(app)
+	    internal MainForm(APP.Mobile.CE50.Application app) : base(app)
 		{
 			// App must point back to this form before InitializeComponent and the menu wiring run,
 			// since handlers may use App.MainForm.
@@ -554,7 +554,7 @@ namespace APP.Mobile.CE50.MainForm
 		private System.Windows.Forms.MenuItem menuItem4;
 		private System.Windows.Forms.MenuItem MNU_CTL_ADD;
 		private System.Windows.Forms.MenuItem MNU_CTL_REMOVE;
-		protected Application App;
+		protected APP.Mobile.CE50.Application App;
 		#endregion Designer Declarations
 	}
 }

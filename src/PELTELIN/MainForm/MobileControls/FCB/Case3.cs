@@ -90,7 +90,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls.FCB
         /// App is set before InitializeComponent. Scaling and message bar layout are applied
         /// afterwards, so they replace the designer's Font scaling.
         /// </summary>
-        internal Case3(_Survey.PELTELIN._Application app)
+        internal Case3(_Common.Survey.PELTELIN._Application app)
             : base(app)
         {
             App = app;
@@ -120,7 +120,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls.FCB
 
         #region Private Fields
 
-        protected _Survey.PELTELIN._Application App;
+        protected _Common.Survey.PELTELIN._Application App;
 
         private FeatureCodeBuilder FCB;
 
