@@ -85,7 +85,6 @@ CREATE INDEX FeatureDefaultsList_IDX_PrefixAndType ON FeatureDefaultsList (Prefi
         #endregion Tables
 
         private readonly _Application App;
-        private SqlCeConnection connection;
 
         /// <summary>
         /// Opens no database: the first one is opened by File > Open or File > New.
@@ -116,12 +115,9 @@ CREATE INDEX FeatureDefaultsList_IDX_PrefixAndType ON FeatureDefaultsList (Prefi
         #region Connection
 
         /// <summary>
-        /// The connection to the open project file.
+        /// The connection to the open project file; null until one is opened.
         /// </summary>
-        internal SqlCeConnection Connection
-        {
-            get { return connection; }
-        }
+        internal SqlCeConnection Connection;
 
         /// <summary>
         /// Closes the open project file and opens the one at path; its data is not changed.
@@ -129,11 +125,11 @@ CREATE INDEX FeatureDefaultsList_IDX_PrefixAndType ON FeatureDefaultsList (Prefi
         /// </summary>
         internal void ChangeConnection(string path)
         {
-            if (connection != null)
+            if (Connection != null)
             {
-                connection.Dispose();
+                Connection.Dispose();
             }
-            connection = OpenConnection(path);
+            Connection = OpenConnection(path);
         }
 
         /// <summary>
@@ -242,7 +238,7 @@ CREATE INDEX FeatureDefaultsList_IDX_PrefixAndType ON FeatureDefaultsList (Prefi
         /// </summary>
         internal SqlCeDataReader CreateDataReader(DataTableAccess table, string select_sql, string parameter_name, int parameter_value)
         {
-            using (SqlCeCommand command = new SqlCeCommand(select_sql, connection))
+            using (SqlCeCommand command = new SqlCeCommand(select_sql, Connection))
             {
                 command.Parameters.Add(new SqlCeParameter("@" + parameter_name, parameter_value));
                 return command.ExecuteReader();
@@ -254,7 +250,7 @@ CREATE INDEX FeatureDefaultsList_IDX_PrefixAndType ON FeatureDefaultsList (Prefi
         /// </summary>
         internal SqlCeCommand CreateCommand(string sql, object[] values)
         {
-            SqlCeCommand command = new SqlCeCommand(sql, connection);
+            SqlCeCommand command = new SqlCeCommand(sql, Connection);
             for (int i = 0; i < values.Length; i++)
             {
                 command.Parameters.Add(new SqlCeParameter("@p" + i.ToString(CultureInfo.InvariantCulture), values[i]));
