@@ -134,7 +134,7 @@ namespace _Common.Survey {
                     point_values.feature_code = this.Data.FeatureDefaultsList.GetString(from_db, "FeatureCode");
                     this.Data.CloseAndDispose(from_db);
                 } else {
-                    XmlNode point_prefix_nodes = this.Settings_XML.SelectSingleNode("SOLVETRAMetaData/FeatureCodes");
+                    XmlNode point_prefix_nodes = this.Settings_XML.SelectSingleNode("EFBMetaData/FeatureCodes");
                     foreach (XmlNode point_prefix_node in point_prefix_nodes) {
                         // The prefix match is case-sensitive, while fc_type is compared trimmed
                         // and upper-cased. A node missing one of these attributes throws and ends
@@ -821,7 +821,7 @@ namespace _Common.Survey {
             }
             attribute_name = org_attribute_name;
 
-            XmlNode feature_codes = this.Settings_XML.SelectSingleNode("SOLVETRAMetaData/FeatureCodes");
+            XmlNode feature_codes = this.Settings_XML.SelectSingleNode("EFBMetaData/FeatureCodes");
             // The settings fallback ignores feature_type. An alias match takes effect before a
             // feature match in the same node, and a node without an alias or feature attribute
             // throws.
