@@ -238,7 +238,7 @@ namespace _Common.Survey.Methods
         private static void TenthsToComponents(double seconds, out int deg, out int min, out int tenths)
         {
             long full_circle = 360L * 3600 * 10;
-            long total = (long)Math.Round(seconds * 10);
+            long total = (long)Math.Round(seconds * 10, MidpointRounding.AwayFromZero);
             total = ((total % full_circle) + full_circle) % full_circle;
             deg = (int)(total / 36000);
             min = (int)(total % 36000 / 600);
