@@ -8,7 +8,7 @@ public class SearchTests
     /// with 2 from the segment header and returns the pages it stopped on.</summary>
     private static List<string> SearchAndWalk(Efb efb, string type, string name)
     {
-        efb.Keys("0");
+        efb.Keys("D0");
         Assert.Equal("Search", efb.Form.CurrentMobileControlName);
         efb.Keys(type);
         if (name != null) efb.Type("txtSearchName", name);
@@ -33,7 +33,7 @@ public class SearchTests
         return efb;
     }
 
-    private static string Kind(string page) { return page.Substring(page.LastIndexOf(',') + 1).Split('=')[0]; }
+    private static string Kind(string page) { return page.Split(':')[0]; }
 
     [Fact]
     public void SetupSearchStopsOnlyOnTheSegmentAndSetups()
@@ -41,7 +41,7 @@ public class SearchTests
         using (Efb efb = ImportedSample())
         {
             List<string> seen = SearchAndWalk(efb, "S", null);
-            Assert.Equal(new[] { "SegmentID", "SetupID" }, seen.Select(Kind).Distinct().OrderBy(k => k));
+            Assert.Equal(new[] { "Segment", "Setup" }, seen.Select(Kind).Distinct().OrderBy(k => k));
             Assert.Equal("S", efb.App.SearchType);
         }
     }
@@ -54,12 +54,12 @@ public class SearchTests
             int all = efb.App.OBSPages.Count;
             List<string> named = SearchAndWalk(efb, "N", "p1");
             Assert.Equal("P1", efb.App.SearchName);
-            Assert.Contains(named, p => Kind(p) != "SegmentID");
+            Assert.Contains(named, p => Kind(p) != "Segment");
             Assert.True(named.Distinct().Count() < all);
 
             List<string> prefixed = SearchAndWalk(efb, "P", "CP");
-            Assert.Contains(prefixed, p => Kind(p) == "SetupID");
-            Assert.DoesNotContain(named.Where(p => Kind(p) != "SegmentID"), prefixed);
+            Assert.Contains(prefixed, p => Kind(p) == "Setup");
+            Assert.Empty(named.Where(p => Kind(p) != "Segment").Intersect(prefixed));
 
             Assert.NotEmpty(SearchAndWalk(efb, "R", null));
 

@@ -27,7 +27,7 @@ public class StartupTests
             Assert.Equal("EFB.03.02.05 - build.2013.08.31.1700", efb.Messages[0]);
 
             efb.Answer(DialogResult.No).Menu("MNU_FILE_EXIT");
-            Assert.Equal("Are you sure you want to exit EFB?", efb.Messages[1]);
+            Assert.Equal(new[] { "EFB.03.02.05 - build.2013.08.31.1700", "Are you sure you want to exit EFB?" }, efb.Messages);
             Assert.True(efb.Form.Visible);
 
             efb.Answer(DialogResult.Yes).Menu("MNU_FILE_EXIT");
