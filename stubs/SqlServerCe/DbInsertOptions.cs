@@ -19,7 +19,6 @@ namespace System.Data.SqlServerCe
     [Flags]
     public enum ResultSetOptions
     {
-        None = 0,
         Updatable = 2
     }
 }

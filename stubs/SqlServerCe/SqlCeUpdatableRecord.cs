@@ -17,11 +17,6 @@ namespace System.Data.SqlServerCe
             this.names = names;
         }
 
-        internal string GetName(int ordinal)
-        {
-            return names[ordinal];
-        }
-
         public int GetOrdinal(string name)
         {
             return SqlCeDataReader.Ordinal(names, name);
