@@ -87,9 +87,9 @@ namespace _Common.Survey
 
 				units = Data.Segments.GetString(Segments, "Units");
 				segment_id = Data.Segments.GetString(Segments, "ID");
-				// Segment-level remarks are looked up under the Setups table ID together with the
+				// Segment-level remarks are looked up under the Segments table ID together with the
 				// segment ID.
-				WriteRemarksRecords(Data.Setups.TableID, segment_id, sw);
+				WriteRemarksRecords(Data.Segments.TableID, segment_id, sw);
 				WriteCalibrationRecords(segment_id, units, sw);
 				WriteChainRecords(segment_id, units, sw);
 				WritePrefixRecords(sw);

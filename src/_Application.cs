@@ -1162,14 +1162,12 @@ namespace _Common.Survey
             SqlCeResultSet remarkresultset = this.Data.Remarks.CreatePrimaryResultSet();
             SqlCeUpdatableRecord remarkrecord = remarkresultset.CreateRecord();
 
-            // The marker remark points only at the setup through Ref_Table/Ref_ID. Its parent
-            // reference is left at 0.
+            // The marker remark points at the setup through XRef_ID (table ID and setup ID
+            // joined). It has no parent, so XRef_Parent_ID is -1.
             this.Data.Remarks.SetString(remarkrecord, "RecordStatus", "D");
             this.Data.Remarks.SetBoolean(remarkrecord, "OD99", false);
-            this.Data.Remarks.SetInteger(remarkrecord, "Ref_Parent_Table", 0);
-            this.Data.Remarks.SetInteger(remarkrecord, "Ref_Parent_ID", 0);
-            this.Data.Remarks.SetInteger(remarkrecord, "Ref_Table", this.Data.Setups.TableID);
-            this.Data.Remarks.SetInteger(remarkrecord, "Ref_ID", this.ActiveSetupID);
+            this.Data.Remarks.SetInteger(remarkrecord, "XRef_Parent_ID", -1);
+            this.Data.Remarks.SetInteger(remarkrecord, "XRef_ID", this.Data.Setups.TableID + this.ActiveSetupID);
             this.Data.Remarks.SetDateTime(remarkrecord, "TimeStamp", timestamp);
             this.Data.Remarks.SetString(remarkrecord, "Comment", remark);
 

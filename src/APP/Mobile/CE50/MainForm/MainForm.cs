@@ -214,8 +214,10 @@ namespace APP.Mobile.CE50.MainForm
 			this.MNU_OPEN_XYZ.Click += new System.EventHandler(this.MNU_OPEN_XYZ_Click);
 			this.MNU_OPEN_LANDXML.Click += new System.EventHandler(this.MNU_OPEN_LANDXML_Click);
 			
+			this.MNU_IMPORT_OBS.Click += new System.EventHandler(this.MNU_IMPORT_OBS_Click);
 			this.MNU_IMPORT_CTL.Click += new System.EventHandler(this.MNU_IMPORT_CTL_Click);
 			this.MNU_IMPORT_XYZ.Click += new System.EventHandler(this.MNU_IMPORT_XYZ_Click);
+			this.MNU_IMPORT_LANDXML.Click += new System.EventHandler(this.MNU_IMPORT_LANDXML_Click);
 
 			this.MNU_SAVEAS_OBS.Click += new System.EventHandler(this.MNU_SAVEAS_OBS_Click);
 			this.MNU_SAVEAS_CTL.Click += new System.EventHandler(this.MNU_SAVEAS_CTL_Click);
@@ -300,8 +302,10 @@ namespace APP.Mobile.CE50.MainForm
 			this.menuItem1 = new System.Windows.Forms.MenuItem();
 			this.MNU_OPEN_LANDXML = new System.Windows.Forms.MenuItem();
 			this.MNU_FILE_MERGE = new System.Windows.Forms.MenuItem();
+			this.MNU_IMPORT_OBS = new System.Windows.Forms.MenuItem();
 			this.MNU_IMPORT_CTL = new System.Windows.Forms.MenuItem();
 			this.MNU_IMPORT_XYZ = new System.Windows.Forms.MenuItem();
+			this.MNU_IMPORT_LANDXML = new System.Windows.Forms.MenuItem();
 			this.MNU_FILE_EXPORT = new System.Windows.Forms.MenuItem();
 			this.MNU_SAVEAS_OBS = new System.Windows.Forms.MenuItem();
 			this.MNU_SAVEAS_CTL = new System.Windows.Forms.MenuItem();
@@ -399,9 +403,15 @@ namespace APP.Mobile.CE50.MainForm
 			// 
 			// MNU_FILE_MERGE
 			// 
+			this.MNU_FILE_MERGE.MenuItems.Add(this.MNU_IMPORT_OBS);
 			this.MNU_FILE_MERGE.MenuItems.Add(this.MNU_IMPORT_CTL);
 			this.MNU_FILE_MERGE.MenuItems.Add(this.MNU_IMPORT_XYZ);
+			this.MNU_FILE_MERGE.MenuItems.Add(this.MNU_IMPORT_LANDXML);
 			this.MNU_FILE_MERGE.Text = "&Merge";
+			// 
+			// MNU_IMPORT_OBS
+			// 
+			this.MNU_IMPORT_OBS.Text = "&OBS - Observations && Chains";
 			// 
 			// MNU_IMPORT_CTL
 			// 
@@ -410,6 +420,10 @@ namespace APP.Mobile.CE50.MainForm
 			// MNU_IMPORT_XYZ
 			// 
 			this.MNU_IMPORT_XYZ.Text = "&XYZ - Points";
+			// 
+			// MNU_IMPORT_LANDXML
+			// 
+			this.MNU_IMPORT_LANDXML.Text = "&LandXML";
 			// 
 			// MNU_FILE_EXPORT
 			// 
@@ -532,8 +546,10 @@ namespace APP.Mobile.CE50.MainForm
 		private System.Windows.Forms.MenuItem MNU_OPEN_XYZ;
 		private System.Windows.Forms.MenuItem menuItem1;
 		private System.Windows.Forms.MenuItem MNU_OPEN_LANDXML;
+		private System.Windows.Forms.MenuItem MNU_IMPORT_OBS;
 		private System.Windows.Forms.MenuItem MNU_IMPORT_CTL;
 		private System.Windows.Forms.MenuItem MNU_IMPORT_XYZ;
+		private System.Windows.Forms.MenuItem MNU_IMPORT_LANDXML;
 		private System.Windows.Forms.MenuItem MNU_SAVEAS_OBS;
 		private System.Windows.Forms.MenuItem MNU_SAVEAS_CTL;
 		private System.Windows.Forms.MenuItem MNU_SAVEAS_XYZ;
