@@ -494,10 +494,15 @@ namespace _Common.Survey
 						SqlCeResultSet rscpf = Data.ControlPointFiles.CreatePrimaryResultSet(ActiveCTLFileID);
 						if (Data.Read(rscpf))
 						{
-							Data.ControlPointFiles.SetString(rscpf, "StatePlaneCode", sp_code);
-							Data.ControlPointFiles.SetString(rscpf, "NAD", nad);
-							Data.ControlPointFiles.SetString(rscpf, "Units", order);
-							Data.ControlPointFiles.SetString(rscpf, "NGVD", ngvd);
+							// A merge fills only empty settings here too, as for an existing point.
+							if (!merge_into_existing || Data.ControlPointFiles.GetString(rscpf,"StatePlaneCode") == "")
+								Data.ControlPointFiles.SetString(rscpf, "StatePlaneCode", sp_code);
+							if (!merge_into_existing || Data.ControlPointFiles.GetString(rscpf,"NAD") == "")
+								Data.ControlPointFiles.SetString(rscpf, "NAD", nad);
+							if (!merge_into_existing || Data.ControlPointFiles.GetString(rscpf,"Units") == "")
+								Data.ControlPointFiles.SetString(rscpf, "Units", order);
+							if (!merge_into_existing || Data.ControlPointFiles.GetString(rscpf,"NGVD") == "")
+								Data.ControlPointFiles.SetString(rscpf, "NGVD", ngvd);
 
 							rscpf.Update();
 							Data.CloseAndDispose(rscpf);
