@@ -4,7 +4,6 @@ using System.Data.SqlServerCe;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -79,8 +78,7 @@ public class FileFormatTests
             efb.Answer(export).Menu("MNU_SAVEAS_OBS");
 
             Assert.Empty(efb.Messages);
-            Assert.All(File.ReadAllLines(export), line => Assert.Equal(80, line.Length));
-            Assert.Equal(Normalized(sample), Normalized(export));
+            Assert.Equal(File.ReadAllLines(sample), File.ReadAllLines(export));
         }
     }
 
@@ -151,7 +149,7 @@ public class FileFormatTests
             efb.Answer(Path.Combine(dir, "OUT.xyz")).Menu("MNU_SAVEAS_XYZ");
 
             Assert.Empty(efb.Messages);
-            Assert.Equal(Normalized(sample), Normalized(Path.Combine(dir, "OUT.ctl")));
+            Assert.Equal(File.ReadAllLines(sample), File.ReadAllLines(Path.Combine(dir, "OUT.ctl")));
             Assert.Equal(File.ReadAllText(Path.Combine(dir, "OUT.ctl")), File.ReadAllText(Path.Combine(dir, "OUT.ccc")));
             Assert.Equal(File.ReadAllText(Path.Combine(dir, "OUT.ctl")), File.ReadAllText(Path.Combine(dir, "OUT.xyz")));
         }
@@ -189,7 +187,7 @@ public class FileFormatTests
             efb.Answer(export).Menu("MNU_SAVEAS_OBS");
 
             string[] lines = File.ReadAllLines(export).Select(l => l.TrimEnd()).ToArray();
-            Assert.Equal(new[] { "R 00 08:16:00 06/03/24", "R 99  SEGMENT NOTE" }, lines.Skip(2).Take(2));
+            Assert.Equal(new[] { "R 00 08:16:00 06/03/24", "R 99 SEGMENT NOTE" }, lines.Skip(2).Take(2));
             Assert.Matches(@"^S 01 \d\d:\d\d:\d\d \d\d/\d\d/\d\d  0\.000$", lines[7]);
             Assert.StartsWith("RD00 ", lines[8]);
             Assert.Equal("RD99 ABOVE SD01 RECORD WAS ADDED FOR EFB 3 EXPORTING PURPOSES", lines[9]);
@@ -223,12 +221,6 @@ public class FileFormatTests
         string path = Path.Combine(Efb.TempDir(), "IN" + extension);
         File.WriteAllLines(path, lines);
         return path;
-    }
-
-    /// <summary>The file's lines with runs of blanks taken as one.</summary>
-    private static string[] Normalized(string path)
-    {
-        return File.ReadAllLines(path).Select(l => Regex.Replace(l, " +", " ").Trim()).ToArray();
     }
 
     #endregion Helpers
