@@ -962,6 +962,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
         internal void ClearCurrentPage()
         {
             LastPointName = "";
+            CurrentPointName = "";
             LoadedControlPointID = "-1";
 			LoadedControlPointPointID = "-1";
             txtPointName.Text = "";

@@ -1,0 +1,268 @@
+using System.Data;
+using System.Data.SqlServerCe;
+using System.Windows.Forms;
+using Xunit;
+
+public class ChainTapingControlTests
+{
+    /// <summary>Text of a field (or of the message bar) on the current screen.</summary>
+    private static string Text(Efb efb, string field)
+    {
+        return ((Control)Efb.Field(efb.Form.CurrentMobileControl, field)).Text;
+    }
+
+    private static string Bar(Efb efb) { return Text(efb, "txtMessageBar"); }
+
+    /// <summary>A new project whose control point file has units, state plane, NAD and NGVD set
+    /// (Ctrl_Pnts > Ctrl Pnt Settings, first item of each list, 0), with a control point for each
+    /// name (Ctrl_Pnts > Add Point, name, 0); ends on the switchboard.</summary>
+    private static Efb Project(params string[] points)
+    {
+        Efb efb = new Efb();
+        efb.NewProject();
+        efb.Menu("MNU_CTL_SETTINGS");
+        efb.Keys("USNV0");
+        foreach (string name in points)
+        {
+            efb.Menu("MNU_CTL_ADD");
+            efb.Type("txtPointName", name);
+            efb.Keys("0");
+            Assert.Equal("MSG> Saved", Bar(efb));
+        }
+        efb.Keys("\r");
+        Assert.Empty(efb.Messages);
+        return efb;
+    }
+
+    /// <summary>The rows of the chain directory (chain screen key 7); Enter returns to the chain.</summary>
+    private static DataView Directory(Efb efb)
+    {
+        efb.Keys("7");
+        Assert.Equal("ChainDirectory", efb.Form.CurrentMobileControlName);
+        DataView rows = (DataView)((DataGrid)Efb.Field(efb.Form.CurrentMobileControl, "dataGrid1")).DataSource;
+        efb.Keys("\r");
+        Assert.Equal("Chain", efb.Form.CurrentMobileControlName);
+        return rows;
+    }
+
+    [Fact]
+    public void ChainPrefixMakesAChainWhoseListAndStationAreCheckedAndKept()
+    {
+        using (Efb efb = Project("P1", "P2", "P3"))
+        {
+            efb.Keys("D8");
+            Assert.Equal("Chain", efb.Form.CurrentMobileControlName);
+            efb.Type("txtChainName", "CL");
+            Assert.Equal("CL1", Text(efb, "txtChainName"));
+            Assert.Equal("EPL", Text(efb, "txtFeature"));
+            Assert.Equal("G", Text(efb, "cboAttribute"));
+            Assert.Equal("1", Text(efb, "cboZone"));
+
+            efb.Type("txtPoint", "P");
+            efb.Type("txtList", "P1-3");
+            Assert.Equal("P1-3", Text(efb, "txtList"));
+            SqlCeDataReader chain = efb.App.Data.Chains.CreatePrimaryDataReader(efb.Form.HHChainControl.LoadedChainID);
+            Assert.True(efb.App.Data.Read(chain));
+            Assert.Equal("P1,P2,P3", efb.App.Data.Chains.GetString(chain, "ExpandedList"));
+            Assert.True(efb.App.Data.Chains.GetBoolean(chain, "ActiveEdit"));
+            efb.App.Data.CloseAndDispose(chain);
+
+            efb.Type("txtList", "P1-5");
+            Assert.StartsWith("Not all the requested points exist:  P1-5", efb.Messages[0]);
+            Assert.Equal("P1-3", Text(efb, "txtList"));
+            efb.Type("txtList", "A1-B5");
+            efb.Type("txtList", "5,6");
+            Assert.Equal(new[] { "Bad shorthand entry: A1-B5", "No prefix defined" }, efb.Messages.GetRange(1, 2));
+            Assert.Equal("P1-3", Text(efb, "txtList"));
+
+            efb.Type("txtStation", "12+345");
+            Assert.Equal("MSG> Syntax Error!", Bar(efb));
+            Assert.Equal("", Text(efb, "txtStation"));
+            efb.Type("txtStation", "12+34.56");
+            efb.Keys("5");
+            Assert.Equal("12+34.56", Text(efb, "txtStation"));
+            Assert.Equal("P1-3", Text(efb, "txtList"));
+            Assert.Equal(3, efb.Messages.Count);
+        }
+    }
+
+    [Fact]
+    public void ChainsAreFinishedDeletedRolledAndFollowedByTheNextAndListedInTheDirectory()
+    {
+        using (Efb efb = Project("P1"))
+        {
+            efb.Keys("D8");
+            efb.Type("txtChainName", "CL");
+            efb.Type("txtPoint", "P");
+            efb.Type("txtList", "P1");
+            efb.Keys("8");
+            Assert.Equal("CL2", Text(efb, "txtChainName"));
+            Assert.Equal("P", Text(efb, "txtPoint"));
+            Assert.Equal("EPL", Text(efb, "txtFeature"));
+            Assert.Equal("", Text(efb, "txtList"));
+            efb.Type("txtList", "P1");
+
+            efb.Type("txtChainName", "CL1");
+            Assert.Equal("P1", Text(efb, "txtList"));
+            efb.Keys("5");
+            Assert.Equal("CL2", Text(efb, "txtChainName"));
+            efb.Keys("4");
+            Assert.Equal("CL1", Text(efb, "txtChainName"));
+
+            efb.Keys("0");
+            Assert.Equal("CL2", Text(efb, "txtChainName"));
+            DataView rows = Directory(efb);
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("CL1", rows[0]["Name"].ToString());
+
+            efb.Answer(DialogResult.Yes).Keys("3");
+            Assert.Equal("Do you want to delete this record?", efb.Messages[0]);
+            Assert.Equal("", Text(efb, "txtChainName"));
+            rows = Directory(efb);
+            Assert.Equal(1, rows.Count);
+            Assert.Equal("CL1", rows[0]["Name"].ToString());
+            efb.Keys("3");
+            Assert.Equal("MSG> No Record Selected!", Bar(efb));
+        }
+    }
+
+    [Fact]
+    public void TapesAreSavedAsTapingSetupsThenModifiedShiftedIncrementedAndPaged()
+    {
+        using (Efb efb = Project("CP1", "CP2"))
+        {
+            efb.Keys("D9");
+            Assert.Equal("Taping", efb.Form.CurrentMobileControlName);
+            efb.Type("txtPointName", "T");
+            Assert.Equal("T1", Text(efb, "txtPointName"));
+            efb.Type("txtOccupied", "CP1");
+            efb.Type("txtBacksight", "CP2");
+            efb.Keys("H0");
+            Assert.Equal("MSG> No Distance!", Bar(efb));
+            efb.Type("txtDistance", "12.345");
+            Assert.Equal("12.34", Text(efb, "txtDistance"));
+            efb.Keys("0");
+            Assert.Equal("MSG> Saved", Bar(efb));
+
+            _Common.Survey.ApplicationData.ApplicationData data = efb.App.Data;
+            SqlCeDataReader setup = data.Setups.CreatePrimaryDataReader(efb.Form.HHTapingControl.LoadedSetupID);
+            Assert.True(data.Read(setup));
+            Assert.Equal(efb.App.TapingCalibrationID, data.Setups.GetString(setup, "Calibration_ID"));
+            data.CloseAndDispose(setup);
+            SqlCeDataReader obs = data.Observations.CreateDataReader("IDX_Setup_ID", efb.Form.HHTapingControl.LoadedSetupID);
+            string types = "";
+            while (data.Read(obs))
+            {
+                SqlCeDataReader reading = data.ObservationReadings.CreateDataReader("IDX_Observation_ID", data.Observations.GetString(obs, "ID"));
+                while (data.Read(reading)) types += data.ObservationReadings.GetString(reading, "Type") + ";";
+            }
+            Assert.Equal("H;HD;", types);
+
+            efb.Type("txtDistance", "20");
+            efb.Keys("6");
+            Assert.Equal("MSG> Saved", Bar(efb));
+            efb.Keys("7");
+            Assert.Equal("CP1", Text(efb, "txtBacksight"));
+            Assert.Equal("T1", Text(efb, "txtOccupied"));
+            Assert.Equal("", Text(efb, "txtPointName"));
+            efb.Type("txtPointName", "T");
+            efb.Type("txtDistance", "5");
+            efb.Keys("09");
+            Assert.Equal("T1", Text(efb, "txtBacksight"));
+            Assert.Equal("T2", Text(efb, "txtOccupied"));
+            Assert.Equal("T3", Text(efb, "txtPointName"));
+            efb.Type("txtDistance", "7");
+            efb.Keys("08");
+            Assert.Equal("T4", Text(efb, "txtPointName"));
+            Assert.Equal("MSG> Next Point Name!", Bar(efb));
+
+            efb.Keys("11");
+            Assert.Equal("T2", Text(efb, "txtPointName"));
+            Assert.Equal("T1", Text(efb, "txtOccupied"));
+            Assert.Equal("CP1", Text(efb, "txtBacksight"));
+            Assert.Equal("5", Text(efb, "txtDistance"));
+            efb.Keys("1");
+            Assert.Equal("T1", Text(efb, "txtPointName"));
+            Assert.Equal("20", Text(efb, "txtDistance"));
+            Assert.Equal("F", Text(efb, "cboAngle"));
+            efb.Keys("2");
+            Assert.Equal("T2", Text(efb, "txtPointName"));
+        }
+    }
+
+    [Fact]
+    public void ControlPointSettingsAreSavedInTheControlPointFileOnlyWithUnits()
+    {
+        using (Efb efb = new Efb())
+        {
+            efb.NewProject();
+            efb.Keys("CH");
+            Assert.Equal("ControlPointFile", efb.Form.CurrentMobileControlName);
+            efb.Keys("0");
+            Assert.Equal("MSG> Units Not Set!", Bar(efb));
+            efb.Type("txtProjectName", "JOB 7");
+            efb.Keys("USNV0");
+            Assert.Equal("MSG> Saved", Bar(efb));
+
+            SqlCeDataReader file = efb.App.Data.ControlPointFiles.CreatePrimaryDataReader();
+            Assert.True(efb.App.Data.Read(file));
+            foreach (string[] pair in new[] { new[] { "ProjectName", "JOB 7" }, new[] { "Units", "F" },
+                new[] { "StatePlaneCode", "0901" }, new[] { "NAD", "NAD27" }, new[] { "NGVD", "NGVD29" } })
+                Assert.Equal(pair[1], efb.App.Data.ControlPointFiles.GetString(file, pair[0]));
+            Assert.False(efb.App.Data.Read(file));
+            efb.App.Data.CloseAndDispose(file);
+        }
+    }
+
+    [Fact]
+    public void ControlPointsAreSavedLoadedBackByNameRolledAndRemoved()
+    {
+        using (Efb efb = Project())
+        {
+            efb.Keys("CA");
+            Assert.Equal("ControlPoint", efb.Form.CurrentMobileControlName);
+            efb.Type("txtPointName", "CP");
+            Assert.Equal("CP1", Text(efb, "txtPointName"));
+            efb.Type("txtEasting", "1000.5");
+            efb.Type("txtNorthing", "2000.25");
+            efb.Type("txtElevation", "10");
+            efb.Type("txtErrX", "0.01");
+            efb.Type("txtErrY", "0.02");
+            efb.Type("txtErrZ", "0.03");
+            efb.Type("txtFeature", "MON");
+            efb.Keys("C");
+            efb.Type("txtComment", "IRON ROD");
+            efb.Keys("\r0");
+            Assert.Equal("MSG> Saved", Bar(efb));
+
+            efb.Menu("MNU_CTL_ADD");
+            Assert.Equal("", Text(efb, "txtEasting"));
+            efb.Type("txtPointName", "CP1");
+            Assert.Equal("1000.5", Text(efb, "txtEasting"));
+            Assert.Equal("2000.25", Text(efb, "txtNorthing"));
+            Assert.Equal("10", Text(efb, "txtElevation"));
+            Assert.Equal("0.02", Text(efb, "txtErrY"));
+            Assert.Equal("MON", Text(efb, "txtFeature"));
+            Assert.Equal("IRON ROD", efb.Form.HHControlPointControl.ControlPointComment);
+
+            efb.Menu("MNU_CTL_ADD");
+            efb.Type("txtPointName", "CP");
+            efb.Type("txtEasting", "5");
+            efb.Keys("0");
+            efb.Keys("4");
+            Assert.Equal("CP1", Text(efb, "txtPointName"));
+            efb.Keys("5");
+            Assert.Equal("CP2", Text(efb, "txtPointName"));
+
+            efb.Answer(DialogResult.Yes).Menu("MNU_CTL_REMOVE");
+            Assert.Equal("Do you want to delete the Control Point: CP2?", efb.Messages[0]);
+            Assert.Equal("CP1", Text(efb, "txtPointName"));
+            efb.Keys("5");
+            Assert.Equal("CP1", Text(efb, "txtPointName"));
+            SqlCeDataReader points = efb.App.Data.ControlPoints.CreatePrimaryDataReader();
+            Assert.True(efb.App.Data.Read(points));
+            Assert.False(efb.App.Data.Read(points));
+            efb.App.Data.CloseAndDispose(points);
+        }
+    }
+}
