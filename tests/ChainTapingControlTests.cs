@@ -119,10 +119,33 @@ public class ChainTapingControlTests
             Assert.Equal("Do you want to delete this record?", efb.Messages[0]);
             Assert.Equal("", Text(efb, "txtChainName"));
             rows = Directory(efb);
-            Assert.Equal(1, rows.Count);
+            Assert.Single(rows);
             Assert.Equal("CL1", rows[0]["Name"].ToString());
             efb.Keys("3");
             Assert.Equal("MSG> No Record Selected!", Bar(efb));
+        }
+    }
+
+    [Fact]
+    public void ChainNamesCountOnFromAnUnsavedChainAndAPrefixBelongsToOneActiveChain()
+    {
+        using (Efb efb = Project())
+        {
+            efb.Keys("D8");
+            efb.Type("txtChainName", "CL");
+            efb.Type("txtChainName", "CL");
+            Assert.Equal("CL2", Text(efb, "txtChainName"));
+            efb.Type("txtChainName", "CL9");
+            Assert.Equal("MSG> Does not exist!", Bar(efb));
+            Assert.Equal("CL2", Text(efb, "txtChainName"));
+
+            efb.Type("txtPoint", "P");
+            efb.Type("txtChainName", "CL");
+            Assert.Equal("CL3", Text(efb, "txtChainName"));
+            efb.Type("txtPoint", "P");
+            Assert.Equal("MSG> ERROR Duplicate Point Prefixes!", Bar(efb));
+            Assert.Equal("", Text(efb, "txtPoint"));
+            Assert.Single(Directory(efb).ToTable().Select("ActiveEdit"));
         }
     }
 
