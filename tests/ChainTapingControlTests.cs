@@ -145,7 +145,9 @@ public class ChainTapingControlTests
             efb.Type("txtPoint", "P");
             Assert.Equal("MSG> ERROR Duplicate Point Prefixes!", Bar(efb));
             Assert.Equal("", Text(efb, "txtPoint"));
-            Assert.Single(Directory(efb).ToTable().Select("ActiveEdit"));
+            int active = 0;
+            foreach (DataRowView row in Directory(efb)) if (System.Convert.ToBoolean(row["ActiveEdit"])) active++;
+            Assert.Equal(1, active);
         }
     }
 

@@ -1261,6 +1261,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 resultSet.Insert(record, DbInsertOptions.KeepCurrentPosition);
                 new_chain_id = this.App.Data.Chains.GetString(resultSet, "ID");
                 this.App.Data.CloseAndDispose(resultSet);
+                this.App.AddChainName(chain_name);
             }
             catch { };
 
