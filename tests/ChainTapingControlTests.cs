@@ -1,4 +1,6 @@
 using System.Data;
+using System.Globalization;
+using System.Threading;
 using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using Xunit;
@@ -212,6 +214,41 @@ public class ChainTapingControlTests
             Assert.Equal("F", Text(efb, "cboAngle"));
             efb.Keys("2");
             Assert.Equal("T2", Text(efb, "txtPointName"));
+        }
+    }
+
+    [Fact]
+    public void TapeDistancesAreRoundedToCentsWrittenWithAPointAndKeptWithinRange()
+    {
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            using (Efb efb = Project("CP1", "CP2"))
+            {
+                efb.Keys("D9");
+                efb.Type("txtDistance", "10001");
+                Assert.Equal("MSG> ERROR Too Large!", Bar(efb));
+                efb.Type("txtDistance", "1.2.3");
+                Assert.Equal("MSG> INVALID VALUE!", Bar(efb));
+                efb.Type("txtDistance", "10000.004");
+                Assert.Equal("10000", Text(efb, "txtDistance"));
+
+                efb.Type("txtPointName", "T");
+                efb.Type("txtOccupied", "CP1");
+                efb.Type("txtBacksight", "CP2");
+                efb.Type("txtDistance", "12.345");
+                Assert.Equal("12.34", Text(efb, "txtDistance"));
+                efb.Keys("H0");
+                Assert.Equal("MSG> Saved", Bar(efb));
+                efb.Keys("1");
+                Assert.Equal("12.34", Text(efb, "txtDistance"));
+                Assert.Empty(efb.Messages);
+            }
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
         }
     }
 

@@ -204,7 +204,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 						    MessageBarErrorMessage = "ERROR Too Large!"; 
 						    txtDistance.Text = "";
 						}
-						else{txtDistance.Text = dblVal.ToString();}						 
+						else{txtDistance.Text = dblVal.ToString(System.Globalization.CultureInfo.InvariantCulture);}						 
 					}
 					break;
 			}
@@ -616,7 +616,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 													break;
 											}
 											cboAngle.Text = tape_angle;
-											txtDistance.Text = dist.ToString();
+											txtDistance.Text = dist.ToString(System.Globalization.CultureInfo.InvariantCulture);
 											CurrentPointName = txtPointName.Text;
 											LoadValues = true;
 										}
