@@ -305,6 +305,7 @@ public class ChainTapingControlTests
             Assert.Equal("10", Text(efb, "txtElevation"));
             Assert.Equal("0.02", Text(efb, "txtErrY"));
             Assert.Equal("MON", Text(efb, "txtFeature"));
+            Assert.Equal("P", Text(efb, "cboGeometry"));
             Assert.Equal("IRON ROD", efb.Form.HHControlPointControl.ControlPointComment);
 
             efb.Menu("MNU_CTL_ADD");
@@ -319,7 +320,7 @@ public class ChainTapingControlTests
             efb.Answer(DialogResult.Yes).Menu("MNU_CTL_REMOVE");
             Assert.Equal("Do you want to delete the Control Point: CP2?", efb.Messages[0]);
             Assert.Equal("CP1", Text(efb, "txtPointName"));
-            efb.Keys("5");
+            efb.Keys("5\rP");
             Assert.Equal("CP1", Text(efb, "txtPointName"));
             SqlCeDataReader points = efb.App.Data.ControlPoints.CreatePrimaryDataReader();
             Assert.True(efb.App.Data.Read(points));
