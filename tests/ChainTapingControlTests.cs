@@ -1,7 +1,7 @@
 using System.Data;
+using System.Data.SqlServerCe;
 using System.Globalization;
 using System.Threading;
-using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using Xunit;
 
