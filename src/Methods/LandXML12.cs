@@ -405,11 +405,11 @@ namespace _Common.Survey.Methods
         this.App.Data.AxisTests.SetInteger(rs, "Calibration_ID", this.App.ActiveCalibrationID);
         this.App.Data.AxisTests.SetDateTime(rs, "TimeStamp", timestamp);
         this.App.Data.AxisTests.SetString(rs, "TelescopeOrient", this.FaceFromLandXML(Attr(check, "directFace")));
-        this.App.FormatMethods.DisplayAngleToComponents(Attr(check, "horizAngle"), out deg, out min, out sec);
+        this.AngleFromLandXML(Attr(check, "horizAngle"), out deg, out min, out sec);
         this.App.Data.AxisTests.SetInteger(rs, "HorizDeg", deg);
         this.App.Data.AxisTests.SetInteger(rs, "HorizMin", min);
         this.App.Data.AxisTests.SetDouble(rs, "HorizSec", sec);
-        this.App.FormatMethods.DisplayAngleToComponents(Attr(check, "zenithAngle"), out deg, out min, out sec);
+        this.AngleFromLandXML(Attr(check, "zenithAngle"), out deg, out min, out sec);
         this.App.Data.AxisTests.SetInteger(rs, "VertDeg", deg);
         this.App.Data.AxisTests.SetInteger(rs, "VertMin", min);
         this.App.Data.AxisTests.SetDouble(rs, "VertSec", sec);
@@ -533,14 +533,14 @@ namespace _Common.Survey.Methods
       this.App.Data.ObservationReadings.SetString(rs, "TelescopeOrient", this.FaceFromLandXML(Attr(observation, "directFace")));
       if (h_angle != "")
       {
-        this.App.FormatMethods.DisplayAngleToComponents(h_angle, out deg, out min, out sec);
+        this.AngleFromLandXML(h_angle, out deg, out min, out sec);
         this.App.Data.ObservationReadings.SetInteger(rs, "HorizDeg", deg);
         this.App.Data.ObservationReadings.SetInteger(rs, "HorizMin", min);
         this.App.Data.ObservationReadings.SetDouble(rs, "HorizSec", sec);
       }
       if (v_angle != "")
       {
-        this.App.FormatMethods.DisplayAngleToComponents(v_angle, out deg, out min, out sec);
+        this.AngleFromLandXML(v_angle, out deg, out min, out sec);
         this.App.Data.ObservationReadings.SetInteger(rs, "VertDeg", deg);
         this.App.Data.ObservationReadings.SetInteger(rs, "VertMin", min);
         this.App.Data.ObservationReadings.SetDouble(rs, "VertSec", sec);
@@ -845,6 +845,19 @@ namespace _Common.Survey.Methods
         }
       }
       return landxml_value;
+    }
+
+    /// <summary>
+    /// Splits an angle in the LandXML unit "decimal dd.mm.ss" (as AngleComponentsToDisplay writes
+    /// it), for example "90.00105" gives 90, 0 and 10.5.
+    /// </summary>
+    private void AngleFromLandXML(string angle, out int deg, out int min, out double sec)
+    {
+      string[] parts = (angle + ".").Split('.');
+      string fraction = parts[1].PadRight(5, '0');
+      this.App.FormatMethods.DisplayAngleToComponents(
+        parts[0] + " " + fraction.Substring(0, 2) + " " + fraction.Substring(2, 2) + "." + fraction.Substring(4),
+        out deg, out min, out sec);
     }
 
     private string FaceFromLandXML(string direct_face)
