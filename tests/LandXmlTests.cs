@@ -110,7 +110,7 @@ public class LandXmlTests
 
     /// <summary>
     /// Merging adds the file's calibration with its setup and the control points to the open
-    /// project.
+    /// project; values the project already holds (the CP1 comment, the control file's name) stay.
     /// </summary>
     [Fact]
     public void MergeAddsSetupsAndPoints()
@@ -124,7 +124,10 @@ public class LandXmlTests
             string[] obs = Export(efb, "MNU_SAVEAS_OBS", "merged.obs");
             Assert.Equal(2, obs.Count(l => l.StartsWith("S 00 CP1")));
             Assert.Equal(2, obs.Count(l => l.StartsWith("O 07")));
-            Assert.Equal(3, Export(efb, "MNU_SAVEAS_CTL", "merged.ctl").Count(l => l.StartsWith("G 01")));
+            Assert.Equal(2, obs.Count(l => l.StartsWith("S 99 IRON ROD FOUND")));
+            string[] ctl = Export(efb, "MNU_SAVEAS_CTL", "merged.ctl");
+            Assert.StartsWith("G 00 Untitled", ctl[0]);
+            Assert.Equal(3, ctl.Count(l => l.StartsWith("G 01")));
         }
     }
 }

@@ -110,7 +110,7 @@ namespace _Common.Survey.Methods
 
     /// <summary>
     /// The operator, recorder and three rod persons become Personnel with the roles "operator",
-    /// "recorder", "rod1", "rod2" and "rod3". tape_used marks the taping calibration.
+    /// "recorder", "rod1", "rod2" and "rod3". tape_used marks the header of the taping calibration.
     /// </summary>
     internal void CreateSurveyHeader(string survey_xpath, string type, string temperature, string pressure, string opr, string rec, string rd1, string rd2, string rd3, bool tape_used)
     {
@@ -126,7 +126,7 @@ namespace _Common.Survey.Methods
       }
 
       if (tape_used)
-        this.AppendProperties(survey, "tapeUsed", "true");
+        this.AppendProperties(header, "tapeUsed", "true");
     }
 
     internal void CreateEquipmentNode(string survey_xpath, string make, string model, string serial_no, string edm_error, string edm_ppm, string stadia_factor)
@@ -340,7 +340,7 @@ namespace _Common.Survey.Methods
       XmlNode instrument = this.SelectFirst(survey, "Equipment/InstrumentDetails");
 
       SqlCeResultSet rs;
-      if (Property(survey, "tapeUsed") == "true")
+      if (Property(header, "tapeUsed") == "true")
         rs = this.FirstOrNewRow(this.App.Data.Calibrations.CreatePrimaryResultSet(this.App.TapingCalibrationID));
       else
         rs = this.NewRow(this.App.Data.Calibrations.CreatePrimaryResultSet());
