@@ -53,8 +53,9 @@ namespace _Common.Survey.Methods
       XmlElement root = this.LandXMLDoc.CreateElement("LandXML", LandXMLNamespace);
       this.LandXMLDoc.AppendChild(root);
       // date, time and version are required by the schema; they tell when the file was made.
-      root.SetAttribute("date", DateTime.Now.ToString("yyyy-MM-dd"));
-      root.SetAttribute("time", DateTime.Now.ToString("HH:mm:ss"));
+      DateTime now = DateTime.Now;
+      root.SetAttribute("date", this.App.FormatMethods.DateTimeToLandXMLDate(now));
+      root.SetAttribute("time", now.ToString("HH':'mm':'ss"));
       root.SetAttribute("version", "1.2");
     }
 
@@ -251,7 +252,8 @@ namespace _Common.Survey.Methods
       XmlElement point = this.AppendElement(this.SelectElement("/LandXML/CgPoints"), "CgPoint");
       this.SetPointAttributes(point, point_name, ref_name, point_geom, point_dtm_attribute, zone, code, desc, ctl_role, "");
       this.SetAttributes(point, "northingStdError", n_err, "eastingStdError", e_err, "elevationStdError", z_err);
-      point.InnerText = (n + " " + e + " " + z).Trim();
+      // Kept by position, so a missing value stays in its place: " e z" has no northing.
+      point.InnerText = n + " " + e + " " + z;
     }
 
     /// <summary>
@@ -631,7 +633,7 @@ namespace _Common.Survey.Methods
       this.App.PBar_Increment();
       int point_id = this.AddPoint(point, _Application.PointRoles.ControlPoint, this.Merge, false);
 
-      string[] coordinates = point.InnerText.Trim().Split(' ');
+      string[] coordinates = point.InnerText.Split(' ');
       string[] values = new string[] {
         "X", coordinates[0], "Y", (coordinates.Length > 1) ? coordinates[1] : "", "Z", (coordinates.Length > 2) ? coordinates[2] : "",
         "ErrX", Attr(point, "northingStdError"), "ErrY", Attr(point, "eastingStdError"), "ErrZ", Attr(point, "elevationStdError") };
