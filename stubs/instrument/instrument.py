@@ -56,7 +56,7 @@ def main():
     measurement = sys.argv[2:]
     master, slave = os.openpty()
     tty.setraw(slave)  # the slave stays open here too, so reads never fail between polls
-    if os.path.lexists(port):
+    if os.path.islink(port):
         os.remove(port)
     os.symlink(os.ttyname(slave), port)
     signal.signal(signal.SIGTERM, lambda *args: sys.exit(0))
