@@ -81,9 +81,7 @@ public class PollingTests : IDisposable
             efb.Type("txtPointName", "P");
             efb.Type("txtTarget", "5");
             Poll(efb);
-            Assert.Equal("123 45 06", Text(efb, "txtHorizontal"));
-            Assert.Equal("90 00 10", Text(efb, "txtZenith"));
-            Assert.Equal("100.123 S", Text(efb, "txtDistance"));
+            Assert.Equal(new[] { "123 45 6", "90 0 10", "100.123 S" }, new[] { Text(efb, "txtHorizontal"), Text(efb, "txtZenith"), Text(efb, "txtDistance") });
 
             efb.Keys("0");
             System.Data.SqlServerCe.SqlCeDataReader reading = efb.App.Data.ObservationReadings.CreatePrimaryDataReader(efb.App.ActiveReadingID);

@@ -45,7 +45,7 @@ def answer(request, measurement):
     zenith = dms_to_tenths(v) / 36000.0
     values = {"WI21": angle_word("21", hz), "WI22": angle_word("22", v),
               "WI31": distance_word("31", float(sd)),
-              "WI32": distance_word("32", float(sd) * math.sin(math.radians(zenith)))}
+              "WI32": distance_word("32", float(sd) * abs(math.sin(math.radians(zenith))))}
     return "".join(values.get(word, "") for word in words[2:]).rstrip()
 
 
