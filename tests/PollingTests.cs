@@ -64,6 +64,17 @@ public class PollingTests : IDisposable
         }
     }
 
+    /// <summary>Saves a calibration and a setup on CP, then opens the HVD screen on the next P point.</summary>
+    private static void OpenHvd(Efb efb)
+    {
+        efb.Keys("2B0\r4");
+        efb.Type("txtPointName", "CP");
+        efb.Type("txtInstrument", "5");
+        efb.Keys("0\r5");
+        efb.Type("txtPointName", "P");
+        efb.Type("txtTarget", "5");
+    }
+
     private static string Text(Efb efb, string field)
     {
         return ((Control)Efb.Field(efb.Form.CurrentMobileControl, field)).Text;
@@ -74,12 +85,7 @@ public class PollingTests : IDisposable
     {
         using (Efb efb = NewProject(StartInstrument("123.4506", "90.0010", "100.123")))
         {
-            efb.Keys("2B0\r4");
-            efb.Type("txtPointName", "CP");
-            efb.Type("txtInstrument", "5");
-            efb.Keys("0\r5");
-            efb.Type("txtPointName", "P");
-            efb.Type("txtTarget", "5");
+            OpenHvd(efb);
             Poll(efb);
             Assert.Equal(new[] { "123 45 6", "90 0 10", "100.123 S" }, new[] { Text(efb, "txtHorizontal"), Text(efb, "txtZenith"), Text(efb, "txtDistance") });
 
@@ -90,6 +96,75 @@ public class PollingTests : IDisposable
             Assert.Equal(10.0, efb.App.Data.ObservationReadings.GetDouble(reading, "VertSec"));
             Assert.Equal(100.123, efb.App.Data.ObservationReadings.GetDouble(reading, "Distance"));
             efb.App.Data.CloseAndDispose(reading);
+        }
+    }
+
+    [Fact]
+    public void AxisTestKey9ShowsHAndVAndTheFaceFollowsV()
+    {
+        using (Efb efb = NewProject(StartInstrument("123.4506", "269.5950", "100.123")))
+        {
+            efb.Keys("2BAA0");
+            Assert.Equal("AxisTest", efb.Form.CurrentMobileControlName);
+            Poll(efb);
+            Assert.Equal(new[] { "123 45 6", "269 59 50", "R" }, new[] { Text(efb, "txtHorizontal"), Text(efb, "txtVertical"), Text(efb, "txtTelescopeFace") });
+        }
+    }
+
+    [Fact]
+    public void SilentInstrumentTimesOutAndASecond9PollsAgain()
+    {
+        using (Efb efb = NewProject(StartInstrument()))
+        {
+            OpenHvd(efb);
+            Poll(efb);
+            Assert.Equal("MSG> Gun Not Responding", Text(efb, "txtMessageBar"));
+            Poll(efb);
+            Assert.Equal("MSG> Gun Not Responding", Text(efb, "txtMessageBar"));
+            Assert.Equal("", Text(efb, "txtHorizontal"));
+        }
+    }
+
+    [Fact]
+    public void PollingLogGetsTheSentAndReceivedLines()
+    {
+        using (Efb efb = NewProject(StartInstrument("123.4506", "90.0010", "100.123")))
+        {
+            efb.Menu("MNU_FILE_POLLINGLOG");
+            OpenHvd(efb);
+            Poll(efb);
+            string log = efb.App.Polling_Log_XML.OuterXml;
+            Assert.Contains("Sent=GET/M/WI21/WI22/WI31/WI32", log);
+            Assert.Contains("Received=21.324+12345060 22.324+09000100 31..01+00100123 32..01+00100123", log);
+        }
+    }
+
+    [Fact]
+    public void HdModeInAMetricProjectShowsHorizontalMetresAndTheFaceFromV()
+    {
+        using (Efb efb = NewProject(StartInstrument("123.4506", "280.0000", "100.123")))
+        {
+            efb.Keys("1U0\r");
+            Assert.Equal("METRIC", efb.App.Project_Units);
+            OpenHvd(efb);
+            efb.Keys("M");
+            Assert.Equal("HD", Text(efb, "cboMode"));
+            Poll(efb);
+            Assert.Equal(new[] { "123 45 6", "", "30.054 H", "R" }, new[] { Text(efb, "txtHorizontal"), Text(efb, "txtZenith"), Text(efb, "txtDistance"), Text(efb, "cboTelescopeFace") });
+        }
+    }
+
+    [Fact]
+    public void NoPortOrNoDeviceRefusesAtOnceAndLeavesTheGunFree()
+    {
+        using (Efb efb = NewProject(Path.Combine(dir, "none")))
+        {
+            OpenHvd(efb);
+            efb.Keys("9");
+            Assert.StartsWith("MSG> Gun Port Error: ", Text(efb, "txtMessageBar"));
+            efb.App.Settings_XML.DocumentElement.RemoveChild(efb.App.Settings_XML.SelectSingleNode("/EFBMetaData/Polling"));
+            efb.Keys("9");
+            Assert.Equal("MSG> No Gun Port Set!", Text(efb, "txtMessageBar"));
         }
     }
 }
