@@ -4,7 +4,7 @@
 It opens a pseudo-terminal, links it at PORT (the port named in EFB_Settings.xml,
 /EFBMetaData/Polling/@port) and answers every GSI-style request line of the Polling class
 ("GET/M/WI21/WI22/WI31/WI32" measure, "GET/I/WI21/WI22" angles only) with one line of
-GSI-8 words: 21 horizontal angle, 22 zenith angle (unit 4, ddd.mmss with tenths of a second),
+GSI-8 words: 21 horizontal angle, 22 zenith angle (unit 4, dddmmss and tenths of a second),
 31 slope distance, 32 horizontal distance (unit 1, thousandths of a foot).
 Without a measurement on the command line it reads requests and answers nothing, like an
 instrument that is switched off.
