@@ -208,7 +208,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 // Text that arrives without a keystroke, such as a paste, passes through the same
                 // character filter as typing.
                 TextBox_TextChanged_Filtered(this.txtSegmentName,
-                    "1234567890ABCDEFGHIJKLMNOPQRSTUVWXYZ- ");
+                    "1234567890ABCDEFGHIJKLMNOPQRSTUVWXYZ- ", false);
             }
         }
         /************************************************************************************/
