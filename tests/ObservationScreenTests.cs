@@ -1,0 +1,352 @@
+using System;
+using System.Data.SqlServerCe;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// The observation screens of the switchboard's Data tab (header, calibration, axis and level
+/// tests, setup, HVD observation), paging, the comment screen, the feature code builder and the
+/// feature attribute prompt, driven by keys on a new project.
+/// </summary>
+public class ObservationScreenTests
+{
+    /// <summary>A new project with the switchboard on its Data tab.</summary>
+    private static Efb NewProjectOnDataTab()
+    {
+        Efb efb = new Efb();
+        efb.NewProject();
+        efb.Keys("D");
+        return efb;
+    }
+
+    /// <summary>A new project with a saved calibration (make MANUAL) in the given test-mode keys;
+    /// "" leaves no test.</summary>
+    private static Efb Calibrated(string test_mode_keys)
+    {
+        Efb efb = NewProjectOnDataTab();
+        efb.Keys("2B" + test_mode_keys + "0");
+        return efb;
+    }
+
+    /// <summary>A calibrated project with setup CP1 saved, left on the HVD screen.</summary>
+    private static Efb OnHvdFromCP1()
+    {
+        Efb efb = Calibrated("");
+        efb.Keys("\r4");
+        efb.Type("txtPointName", "CP");
+        efb.Type("txtInstrument", "5");
+        efb.Keys("0\r5");
+        return efb;
+    }
+
+    private static string Bar(Efb efb)
+    {
+        return Text(efb, "txtMessageBar");
+    }
+
+    private static string Text(Efb efb, string field)
+    {
+        return ((Control)Efb.Field(efb.Form.CurrentMobileControl, field)).Text;
+    }
+
+    /// <summary>A column of a row read through the program's data layer.</summary>
+    private static string Column(Efb efb, _Common.Survey.ApplicationData.DataTableAccess table, string id, string column)
+    {
+        SqlCeDataReader reader = table.CreatePrimaryDataReader(id);
+        Assert.True(efb.App.Data.Read(reader));
+        string value = table.GetString(reader, column);
+        efb.App.Data.CloseAndDispose(reader);
+        return value;
+    }
+
+    [Fact]
+    public void SegmentHeaderSavesNameUnitsAndRemarks()
+    {
+        using (Efb efb = NewProjectOnDataTab())
+        {
+            efb.Keys("1");
+            Assert.Equal("SegmentHeader", efb.Form.CurrentMobileControlName);
+            efb.Type("txtSegmentName", "job 12-A");
+            Assert.Equal(" 12-A", Text(efb, "txtSegmentName"));
+            efb.Type("txtSegmentName", "JOB 12-A");
+            efb.Type("txtRemarks", "North road");
+            efb.Keys("U0");
+            Assert.Equal("MSG> Saved", Bar(efb));
+            Assert.Equal("METRIC", efb.App.Project_Units);
+            Assert.Equal("JOB 12-A", Column(efb, efb.App.Data.Segments, efb.App.ActiveSegmentID, "ProjectName"));
+            Assert.Equal("North road", Column(efb, efb.App.Data.Segments, efb.App.ActiveSegmentID, "Remarks"));
+            Assert.Empty(efb.Messages);
+        }
+    }
+
+    [Fact]
+    public void CalibrationFillsTheInstrumentFromSettingsAndOpensTheAxisTestAfterTheSave()
+    {
+        using (Efb efb = NewProjectOnDataTab())
+        {
+            efb.Keys("2");
+            Assert.Equal("Calibration", efb.Form.CurrentMobileControlName);
+            efb.Keys("0");
+            Assert.Equal("MSG> ERROR No Brand!", Bar(efb));
+            efb.Type("txtTemperature", "130");
+            Assert.Equal("", Text(efb, "txtTemperature"));
+            Assert.Equal("MSG> Range 0F to 120F", Bar(efb));
+            efb.Type("txtTemperature", "72");
+            efb.Keys("BBM");
+            Assert.Equal(new[] { "GENERIC", "TS2", "2", "2", "100" }, new[] { Text(efb, "cboMake"), Text(efb, "cboModel"),
+                Text(efb, "txtEDMError"), Text(efb, "txtEDMppm"), Text(efb, "txtStadia") });
+            efb.Keys("AA0");
+            Assert.Equal("AxisTest", efb.Form.CurrentMobileControlName);
+            Assert.Equal("AXIS", efb.App.ActiveTestModePending);
+            Assert.Equal("GENERIC", efb.App.TS_Make);
+            Assert.Equal("TS2", Column(efb, efb.App.Data.Calibrations, efb.App.ActiveCalibrationID, "Model"));
+            Assert.Equal("72", Column(efb, efb.App.Data.Calibrations, efb.App.ActiveCalibrationID, "Temperature"));
+        }
+    }
+
+    [Fact]
+    public void AxisTestSavesShotsInBothFacesAndWritesTheResultRemarkWhenTheyBalance()
+    {
+        using (Efb efb = Calibrated("AA"))
+        {
+            foreach (string[] shot in new[] { new[] { "10 0 0", "90 0 10" }, new[] { "10 0 2", "90 0 8" },
+                new[] { "190 0 20", "269 59 56" }, new[] { "190 0 22", "269 59 54" } })
+            {
+                efb.Type("txtHorizontal", shot[0]);
+                efb.Type("txtVertical", shot[1]);
+                efb.Keys("0");
+            }
+            Assert.Equal("MSG> Test Complete!", Bar(efb));
+            Assert.Equal("", efb.App.ActiveTestModePending);
+            Assert.Equal("R", Column(efb, efb.App.Data.AxisTests, efb.Form.HHAxisTestControl.LoadedAxisTestID, "TelescopeOrient"));
+            Assert.StartsWith("Axis Test;   N:  2 HD", Column(efb, efb.App.Data.Remarks, efb.App.ActiveRemarkID, "Comment"));
+            Assert.Equal("COR  H: 10.0", ((Label)Efb.Field(efb.Form.CurrentMobileControl, "lblCorH")).Text);
+        }
+    }
+
+    [Fact]
+    public void LevelTestAnswersPegTestOkOrTheReadingToSet()
+    {
+        using (Efb efb = Calibrated("LL"))
+        {
+            Assert.Equal("LevelTest", efb.Form.CurrentMobileControlName);
+            efb.Type("txtRodA", "31");
+            Assert.Equal("MSG> Range 0 to 30", Bar(efb));
+            foreach (string[] box in new[] { new[] { "txtRodA", "5.423" }, new[] { "txtRodB", "2.677" }, new[] { "txtRodC", "5.424" } })
+                efb.Type(box[0], box[1]);
+            efb.Keys("0");
+            Assert.Equal("MSG> Incomplete Data!", Bar(efb));
+            efb.Type("txtRodD", "2.646");
+            efb.Keys("0");
+            Assert.Equal("MSG> Set D to 2.678", Bar(efb));
+            efb.Keys("0");
+            Assert.Equal("MSG> Test complete.", Bar(efb));
+
+            efb.Keys("\r2");
+            efb.Keys("0");
+            foreach (string[] box in new[] { new[] { "txtRodA", "5.423" }, new[] { "txtRodB", "2.677" }, new[] { "txtRodC", "5.424" }, new[] { "txtRodD", "2.678" } })
+                efb.Type(box[0], box[1]);
+            efb.Keys("0");
+            Assert.Equal("MSG> Peg Test OK", Bar(efb));
+        }
+    }
+
+    [Fact]
+    public void SetupProposesTheNextNameAndSavesModifiesReusesAndIncrements()
+    {
+        using (Efb efb = Calibrated(""))
+        {
+            efb.Keys("\r4");
+            Assert.Equal("Setup", efb.Form.CurrentMobileControlName);
+            efb.Type("txtPointName", "CP");
+            Assert.Equal(new[] { "CP1", "MON", "MSG> New Point name" }, new[] { Text(efb, "txtPointName"), Text(efb, "txtFeature"), Bar(efb) });
+            efb.Type("txtReference", "REF 1");
+            efb.Type("txtInstrument", "20");
+            Assert.Equal("MSG> Range -12,15 ft", Bar(efb));
+            efb.Keys("0");
+            Assert.Equal("MSG> ERR No I: value!", Bar(efb));
+            efb.Type("txtInstrument", "5.123");
+            efb.Keys("0");
+            Assert.Equal("MSG> Saved", Bar(efb));
+            string first = efb.App.ActiveSetupID;
+            Assert.Equal("5.12", Column(efb, efb.App.Data.Setups, first, "InstrumentHeight"));
+
+            efb.Answer(DialogResult.Yes).Keys("6");
+            Assert.Contains("Do you want to modify this record?", efb.Messages);
+            Assert.NotEqual(first, efb.App.ActiveSetupID);
+            Assert.Equal("True", Column(efb, efb.App.Data.Setups, first, "Modified"));
+
+            efb.Keys("8");
+            Assert.Equal(new[] { "CP2", "", "MSG> Next Setup Name" }, new[] { Text(efb, "txtPointName"), Text(efb, "txtInstrument"), Bar(efb) });
+            efb.Type("txtPointName", "CP1");
+            Assert.Equal(new[] { "REF_1", "MSG> Existing Name" }, new[] { Text(efb, "txtReference"), Bar(efb) });
+            efb.Type("txtInstrument", "4");
+            efb.Keys("7");
+            Assert.Equal(new[] { "", "MSG> Reuse Setup" }, new[] { Text(efb, "txtInstrument"), Bar(efb) });
+        }
+    }
+
+    [Fact]
+    public void HvdObservationChecksTypedValuesAndSavesTheShot()
+    {
+        using (Efb efb = OnHvdFromCP1())
+        {
+            Assert.Equal("HVDObservation", efb.Form.CurrentMobileControlName);
+            efb.Type("txtPointName", "CP1");
+            Assert.Equal("MSG> Same as Setup!!!", Bar(efb));
+            efb.Type("txtPointName", "P");
+            Assert.Equal(new[] { "P1", "EP" }, new[] { Text(efb, "txtPointName"), Text(efb, "txtFeature") });
+            efb.Type("txtHorizontal", "10 60 0");
+            Assert.Equal("MSG> ERROR Horz. Min.", Bar(efb));
+            efb.Type("txtZenith", "90 0 60");
+            Assert.Equal("MSG> ERROR Vert. Sec.", Bar(efb));
+            efb.Type("txtHorizontal", "10 20 30");
+            efb.Type("txtZenith", "270 0 0");
+            efb.Type("txtDistance", "100.123");
+            efb.Type("txtEccentricity", "31");
+            Assert.Equal("MSG> ERROR Too Large!", Bar(efb));
+            efb.Type("txtEccentricity", "1.5L");
+            efb.Keys("0");
+            Assert.Equal("MSG> No target height", Bar(efb));
+            efb.Type("txtTarget", "5");
+            Assert.Equal(new[] { "10 20 30", "270 0 0", "R", "100.12 S", "5.00", "1.50 L" }, new[] { Text(efb, "txtHorizontal"),
+                Text(efb, "txtZenith"), Text(efb, "cboTelescopeFace"), Text(efb, "txtDistance"), Text(efb, "txtTarget"), Text(efb, "txtEccentricity") });
+            efb.Keys("0");
+            Assert.Equal("MSG> Saved", Bar(efb));
+            string reading = efb.App.ActiveReadingID;
+            Assert.Equal("20", Column(efb, efb.App.Data.ObservationReadings, reading, "HorizMin"));
+            Assert.Equal("100.12", Column(efb, efb.App.Data.ObservationReadings, reading, "Distance"));
+            Assert.Equal("L", Column(efb, efb.App.Data.ObservationReadings, reading, "EccentricOrientation"));
+            Assert.Empty(efb.Messages);
+        }
+    }
+
+    /// <summary>Saves a shot of the point on the HVD screen.</summary>
+    private static void Shoot(Efb efb, string horizontal)
+    {
+        efb.Type("txtHorizontal", horizontal);
+        efb.Type("txtZenith", "90 0 0");
+        efb.Type("txtDistance", "50");
+        efb.Type("txtTarget", "5");
+        efb.Keys("0");
+    }
+
+    [Fact]
+    public void HvdObservationDeletesModifiesReusesRollsAndSetsPositions()
+    {
+        using (Efb efb = OnHvdFromCP1())
+        {
+            efb.Type("txtPointName", "P");
+            Shoot(efb, "10 0 0");
+            efb.Keys("7");
+            Assert.Equal(new[] { "P1", "", "MSG> Multiple Turns" }, new[] { Text(efb, "txtPointName"), Text(efb, "txtHorizontal"), Bar(efb) });
+            Shoot(efb, "10 0 5");
+            efb.Keys("8");
+            Assert.Equal(new[] { "P2", "MSG> Next Point Name" }, new[] { Text(efb, "txtPointName"), Bar(efb) });
+            Shoot(efb, "20 0 0");
+            string p2 = efb.App.ActiveReadingID;
+
+            efb.Type("txtTarget", "6");
+            efb.Answer(DialogResult.Yes).Keys("6");
+            Assert.Equal("True", Column(efb, efb.App.Data.ObservationReadings, p2, "Modified"));
+            string modified = efb.Form.HHHVDObservationControl.LoadedReadingID;
+            Assert.Equal("6", Column(efb, efb.App.Data.ObservationReadings, modified, "TargetHeight"));
+
+            efb.Answer(DialogResult.Yes).Keys("3");
+            Assert.Equal("True", Column(efb, efb.App.Data.ObservationReadings, modified, "Deleted"));
+            Assert.DoesNotContain(efb.App.OBSPages, p => p.EndsWith("ReadingID=" + modified));
+
+            efb.Keys("4");
+            Assert.Equal(new[] { "P2", "" }, new[] { Text(efb, "txtPointName"), Text(efb, "txtHorizontal") });
+            efb.Keys("5");
+            Assert.Equal("P2", Text(efb, "txtPointName"));
+
+            efb.Answer(DialogResult.Yes).Keys("P");
+            Assert.Equal(2, efb.App.Position_Set);
+            Assert.Contains("Do you want to Increment Position Set?", efb.Messages);
+        }
+    }
+
+    [Fact]
+    public void PagingWalksTheSavedPagesInOrder()
+    {
+        using (Efb efb = OnHvdFromCP1())
+        {
+            efb.Type("txtPointName", "P");
+            Shoot(efb, "10 0 0");
+            string[] expected = { "Setup", "Calibration", "SegmentHeader", "HVDObservation", "SegmentHeader", "Calibration", "Setup", "HVDObservation" };
+            string walked = "";
+            foreach (char key in "11112222")
+            {
+                efb.Keys(key.ToString());
+                walked += efb.Form.CurrentMobileControlName + " ";
+            }
+            Assert.Equal(string.Join(" ", expected) + " ", walked);
+        }
+    }
+
+    [Fact]
+    public void CefbModeOpensTheAttributePromptWhoseAnswerReachesTheSetup()
+    {
+        using (Efb efb = Calibrated(""))
+        {
+            efb.Keys("\r4");
+            efb.Type("txtPointName", "CP");
+            efb.Type("txtFeature", "TREE");
+            Assert.Equal("FeatureAttribPrompt", efb.Form.CurrentMobileControlName);
+            efb.Keys("BO");
+            Assert.Equal("Setup", efb.Form.CurrentMobileControlName);
+            Assert.Equal(new[] { "TR1", "F", "TREE" }, new[] { Text(efb, "txtPointName"), Text(efb, "cboAttribute"), Text(efb, "txtFeature") });
+
+            efb.Menu("MNU_FILE_CEFBMODE");
+            Assert.False(efb.App.CEFB_Mode);
+            efb.Type("txtFeature", "MON");
+            Assert.Equal(new[] { "Setup", "TR1", "F" }, new[] { efb.Form.CurrentMobileControlName, Text(efb, "txtPointName"), Text(efb, "cboAttribute") });
+        }
+    }
+
+    [Fact]
+    public void CommentReachesTheShotAndIsSavedWithIt()
+    {
+        using (Efb efb = OnHvdFromCP1())
+        {
+            efb.Type("txtPointName", "P");
+            efb.Keys("C");
+            Assert.Equal("Comment", efb.Form.CurrentMobileControlName);
+            efb.Type("txtComment", "Gate post");
+            efb.Keys("\r");
+            Assert.Equal("HVDObservation", efb.Form.CurrentMobileControlName);
+            Shoot(efb, "10 0 0");
+            Assert.Equal("Gate post", Column(efb, efb.App.Data.PointList, efb.App.ActivePointListID, "Comment"));
+        }
+    }
+
+    [Fact]
+    public void FeatureCodeBuilderBuildsTheCodeOnQAndOnDashAndTheSetupSavesIt()
+    {
+        using (Efb efb = Calibrated(""))
+        {
+            efb.Keys("\r4");
+            efb.Type("txtPointName", "CP");
+            efb.Keys("Q");
+            Assert.Equal("FCBStart", efb.Form.CurrentMobileControlName);
+            efb.Keys("S");
+            Assert.Equal("FCBCase1", efb.Form.CurrentMobileControlName);
+            efb.Keys("S");
+            Assert.Equal(new[] { "Setup", "MON-IRON" }, new[] { efb.Form.CurrentMobileControlName, Text(efb, "txtFeature") });
+
+            efb.Type("txtPointName", "TR");
+            Assert.Equal("TREE", Text(efb, "txtFeature"));
+            efb.Keys("-");
+            Assert.Equal("FCBCase1", efb.Form.CurrentMobileControlName);
+            efb.Keys("S");
+            Assert.Equal("FCBCase2", efb.Form.CurrentMobileControlName);
+            efb.Type("textBox1", "12");
+            efb.Keys("S");
+            Assert.Equal(new[] { "Setup", "TREE-OAK D12" }, new[] { efb.Form.CurrentMobileControlName, Text(efb, "txtFeature") });
+            efb.Type("txtInstrument", "5");
+            efb.Keys("0");
+            Assert.Equal("TREE-OAK D12", Column(efb, efb.App.Data.PointList, efb.App.ActivePointListID, "FeatureCode"));
+        }
+    }
+}
