@@ -349,4 +349,22 @@ public class ObservationScreenTests
             Assert.Equal("TREE-OAK D12", Column(efb, efb.App.Data.PointList, efb.App.ActivePointListID, "FeatureCode"));
         }
     }
+
+    [Fact]
+    public void SetupModifiedAfterShotsReplacesItsOwnPageAndKeepsTheShotPage()
+    {
+        using (Efb efb = OnHvdFromCP1())
+        {
+            string setup = "Setup:SetupID=" + efb.App.ActiveSetupID;
+            efb.Type("txtPointName", "P");
+            Shoot(efb, "10 0 0");
+            string shot = efb.App.OBSPages[efb.App.OBSBookmark];
+            efb.Keys("\r4");
+            efb.Type("txtInstrument", "4");
+            efb.Answer(DialogResult.Yes).Keys("6");
+            Assert.Equal(new[] { "Setup:SetupID=" + efb.App.ActiveSetupID, shot },
+                new[] { efb.App.OBSPages[efb.App.OBSPages.Count - 2], efb.App.OBSPages[efb.App.OBSPages.Count - 1] });
+            Assert.DoesNotContain(setup, efb.App.OBSPages);
+        }
+    }
 }
