@@ -849,10 +849,10 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     log_string1 = "Page Modify OBSPages Updates";
                     App.ActiveSetupID = LoadedSetupID;
                     goto_display_item = "Setup:SetupID=" + LoadedSetupID;
-                    // A modify replaces the current bookmark entry in place so page browsing lands
+                    // A modify replaces the old setup's own page in place so page browsing lands
                     // on the new setup, while a new save appends an entry and moves the bookmark
                     // to it.
-                    App.OBSPages[App.OBSBookmark] = goto_display_item;
+                    App.OBSPages[App.OBSPages.IndexOf("Setup:SetupID=" + Old_SetupID)] = goto_display_item;
 
                     // Update any other observations/remarks for both setups.
                     log_string1 = "Page Modify Observations ID Updates";
