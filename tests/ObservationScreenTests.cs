@@ -2,6 +2,7 @@ using System;
 using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using Xunit;
+using HVDObservation = _Common.Survey.PELTELIN.MainForm.MobileControls.HVDObservation;
 
 /// <summary>
 /// The observation screens of the switchboard's Data tab (header, calibration, axis and level
@@ -351,20 +352,23 @@ public class ObservationScreenTests
     }
 
     [Fact]
-    public void SetupModifiedAfterShotsReplacesItsOwnPageAndKeepsTheShotPage()
+    public void ModifyReplacesTheModifiedRecordsOwnPageWhereverTheBookmarkStands()
     {
         using (Efb efb = OnHvdFromCP1())
         {
-            string setup = "Setup:SetupID=" + efb.App.ActiveSetupID;
             efb.Type("txtPointName", "P");
             Shoot(efb, "10 0 0");
-            string shot = efb.App.OBSPages[efb.App.OBSBookmark];
+            int pages = efb.App.OBSPages.Count;
             efb.Keys("\r4");
             efb.Type("txtInstrument", "4");
             efb.Answer(DialogResult.Yes).Keys("6");
-            Assert.Equal(new[] { "Setup:SetupID=" + efb.App.ActiveSetupID, shot },
-                new[] { efb.App.OBSPages[efb.App.OBSPages.Count - 2], efb.App.OBSPages[efb.App.OBSPages.Count - 1] });
-            Assert.DoesNotContain(setup, efb.App.OBSPages);
+            efb.Keys("1\r5");
+            efb.Type("txtTarget", "6");
+            efb.Answer(DialogResult.Yes).Keys("6");
+            HVDObservation hvd = efb.Form.HHHVDObservationControl;
+            Assert.Equal(new[] { "Setup:SetupID=" + efb.App.ActiveSetupID, "Observation:ObservationID=" + hvd.LoadedObservationID + ",ReadingID=" + hvd.LoadedReadingID },
+                efb.App.OBSPages.GetRange(pages - 2, 2));
+            Assert.Equal(pages, efb.App.OBSPages.Count);
         }
     }
 }
