@@ -1398,13 +1398,13 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
                     App.Data.CloseAndDispose(r);
                     log_msg += " LoadedReadingID=" + LoadedReadingID;
                     string new_id = "";
-                    // A modify replaces the current bookmark's page entry. A fresh save appends a
+                    // A modify replaces the old reading's own page entry. A fresh save appends a
                     // page and moves the bookmark to it.
                     if (flag_modified) {
                         logic_path = "Page Modify OBSPages Updates";
                         new_id = "Observation:ObservationID=" + this.LoadedObservationID;
                         new_id += ",ReadingID=" + this.LoadedReadingID;
-                        this.App.OBSPages[this.App.OBSBookmark] = new_id;
+                        this.App.OBSPages[this.App.OBSPages.IndexOf("Observation:ObservationID=" + previous_obs_id + ",ReadingID=" + previous_reading_id)] = new_id;
                         if (header_change) {
                             logic_path = "Page Modify Observations Readings ID Updates";
                             App.Data.UpdateObservationReadings(previous_obs_id, LoadedObservationID);
