@@ -105,18 +105,26 @@ public class ObservationScreenTests
         }
     }
 
+    /// <summary>Saves two direct shots (10 0 0 and 10 0 2) and two reverse shots with the given
+    /// horizontal angles on the Axis Test screen.</summary>
+    private static void AxisShots(Efb efb, string reverse1, string reverse2)
+    {
+        string[] horizontal = { "10 0 0", "10 0 2", reverse1, reverse2 };
+        string[] vertical = { "90 0 10", "90 0 8", "269 59 56", "269 59 54" };
+        for (int i = 0; i < 4; i++)
+        {
+            efb.Type("txtHorizontal", horizontal[i]);
+            efb.Type("txtVertical", vertical[i]);
+            efb.Keys("0");
+        }
+    }
+
     [Fact]
     public void AxisTestSavesShotsInBothFacesAndWritesTheResultRemarkWhenTheyBalance()
     {
         using (Efb efb = Calibrated("AA"))
         {
-            foreach (string[] shot in new[] { new[] { "10 0 0", "90 0 10" }, new[] { "10 0 2", "90 0 8" },
-                new[] { "190 0 20", "269 59 56" }, new[] { "190 0 22", "269 59 54" } })
-            {
-                efb.Type("txtHorizontal", shot[0]);
-                efb.Type("txtVertical", shot[1]);
-                efb.Keys("0");
-            }
+            AxisShots(efb, "190 0 20", "190 0 22");
             Assert.Equal("MSG> Test Complete!", Bar(efb));
             Assert.Equal("", efb.App.ActiveTestModePending);
             Assert.Equal("R", Column(efb, efb.App.Data.AxisTests, efb.Form.HHAxisTestControl.LoadedAxisTestID, "TelescopeOrient"));
@@ -369,6 +377,17 @@ public class ObservationScreenTests
             Assert.Equal(new[] { "Setup:SetupID=" + efb.App.ActiveSetupID, "Observation:ObservationID=" + hvd.LoadedObservationID + ",ReadingID=" + hvd.LoadedReadingID },
                 efb.App.OBSPages.GetRange(pages - 2, 2));
             Assert.Equal(pages, efb.App.OBSPages.Count);
+        }
+    }
+
+    [Fact]
+    public void AxisTestAsksToCheckTheResultsForACollimationErrorOfEitherSign()
+    {
+        using (Efb efb = Calibrated("AA"))
+        {
+            AxisShots(efb, "189 59 20", "189 59 22");
+            Assert.Equal("COR  H: -19.5", ((Label)Efb.Field(efb.Form.CurrentMobileControl, "lblCorH")).Text);
+            Assert.Equal("MSG> CHECK RESULTS!", Bar(efb));
         }
     }
 }
