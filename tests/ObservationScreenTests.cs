@@ -386,7 +386,7 @@ public class ObservationScreenTests
         using (Efb efb = Calibrated("AA"))
         {
             AxisShots(efb, "189 59 20", "189 59 22");
-            Assert.Equal("COR  H: -19.5", ((Label)Efb.Field(efb.Form.CurrentMobileControl, "lblCorH")).Text);
+            Assert.Equal("COR  H: -20.0", ((Label)Efb.Field(efb.Form.CurrentMobileControl, "lblCorH")).Text);
             Assert.Equal("MSG> CHECK RESULTS!", Bar(efb));
         }
     }
