@@ -944,8 +944,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
                     || horiz_reverse_sd > 3
                     || vert_direct_sd > 3
                     || vert_reverse_sd > 3
-                    || horiz_collimation > 10
-                    || vert_collimation > 10) {
+                    || Math.Abs(horiz_collimation) > 10
+                    || Math.Abs(vert_collimation) > 10) {
                 MessageBarErrorMessage = "CHECK RESULTS!";
             }
             else {
