@@ -390,4 +390,47 @@ public class ObservationScreenTests
             Assert.Equal("MSG> CHECK RESULTS!", Bar(efb));
         }
     }
+
+    [Fact]
+    public void SetupRefusesBadPointNamesAndWaitsForThePendingAxisTest()
+    {
+        using (Efb efb = Calibrated("AA"))
+        {
+            efb.Keys("\r4");
+            foreach (string[] name in new[] { new[] { "A1B", "Invalid Point Name" }, new[] { "ABCDEFGH", "Prefix Too Long!" }, new[] { "CP7", "Doesn't exist!" } })
+            {
+                efb.Type("txtPointName", name[0]);
+                Assert.Equal(new[] { "", "MSG> " + name[1] }, new[] { Text(efb, "txtPointName"), Bar(efb) });
+            }
+            efb.Type("txtPointName", "CP");
+            efb.Type("txtInstrument", "5");
+            efb.Keys("0");
+            Assert.Equal("MSG> Do Axis Test!", Bar(efb));
+        }
+    }
+
+    [Fact]
+    public void HvdRefusesValuesOutOfRangeAndFieldsItsModeLacks()
+    {
+        using (Efb efb = OnHvdFromCP1())
+        {
+            efb.Type("txtPointName", "P");
+            foreach (string[] entry in new[] { new[] { "txtHorizontal", "360 0 0", "ERROR Horz. Deg." },
+                new[] { "txtDistance", "1000000", "Distance Too Big" }, new[] { "txtTarget", "150", "Range -30 to 100" } })
+            {
+                efb.Type(entry[0], entry[1]);
+                Assert.Equal(new[] { "", "MSG> " + entry[2] }, new[] { Text(efb, entry[0]), Bar(efb) });
+            }
+            efb.Keys("M");
+            efb.Type("txtDistance", "100 S");
+            Assert.Equal(new[] { "HD", "MSG> H distance only!" }, new[] { Text(efb, "cboMode"), Bar(efb) });
+            efb.Keys("MME");
+            Assert.Equal(new[] { "H", "MSG> Wrong mode!" }, new[] { Text(efb, "cboMode"), Bar(efb) });
+            efb.Keys("D");
+            Assert.Equal("MSG> Can't Modify D:", Bar(efb));
+            efb.Type("txtTarget", "5");
+            efb.Keys("0");
+            Assert.Equal("MSG> Missing H", Bar(efb));
+        }
+    }
 }
