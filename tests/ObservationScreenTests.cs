@@ -124,6 +124,8 @@ public class ObservationScreenTests
     {
         using (Efb efb = Calibrated("AA"))
         {
+            efb.Keys("\r3");
+            Assert.Equal("AxisTest", efb.Form.CurrentMobileControlName);
             AxisShots(efb, "190 0 20", "190 0 22");
             Assert.Equal("MSG> Test Complete!", Bar(efb));
             Assert.Equal("", efb.App.ActiveTestModePending);
