@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using Xunit;
@@ -285,14 +285,13 @@ public class ObservationScreenTests
         {
             efb.Type("txtPointName", "P");
             Shoot(efb, "10 0 0");
-            string[] expected = { "Setup", "Calibration", "SegmentHeader", "HVDObservation", "SegmentHeader", "Calibration", "Setup", "HVDObservation" };
-            string walked = "";
+            List<string> walked = new List<string>();
             foreach (char key in "11112222")
             {
                 efb.Keys(key.ToString());
-                walked += efb.Form.CurrentMobileControlName + " ";
+                walked.Add(efb.Form.CurrentMobileControlName);
             }
-            Assert.Equal(string.Join(" ", expected) + " ", walked);
+            Assert.Equal(new[] { "Setup", "Calibration", "SegmentHeader", "HVDObservation", "SegmentHeader", "Calibration", "Setup", "HVDObservation" }, walked);
         }
     }
 
