@@ -5,13 +5,13 @@ using Xunit;
 
 public class SORObservationTests
 {
-    /// <summary>File > New, a calibration (2, make, 0) and a setup on CP1 (4, 0), then switchboard
+    /// <summary>File > New, the Data tab (D), a calibration (2, make, 0) and a setup on CP1 (4, 0), then switchboard
     /// key 6: the SOR screen.</summary>
     private static Efb AfterSetup()
     {
         Efb efb = new Efb();
         efb.NewProject();
-        efb.Keys("2B0\r4");
+        efb.Keys("D2B0\r4");
         efb.Type("txtPointName", "CP");
         efb.Type("txtInstrument", "5.25");
         efb.Keys("0\r6");
@@ -85,7 +85,7 @@ public class SORObservationTests
             string line = ExportObs(efb).Single(l => l.StartsWith("O 07"));
             Assert.Equal("1234.50", line.Substring(16, 9).Trim());
             Assert.Equal("-12.30", line.Substring(26, 7).Trim());
-            Assert.Equal(new[] { "5.230", "4.110", "2.990" }, new[] { line.Substring(59, 6), line.Substring(66, 6), line.Substring(73, 6) });
+            Assert.Equal(new[] { "5.230", "4.110", "2.990" }, new[] { line.Substring(59, 6).Trim(), line.Substring(66, 6).Trim(), line.Substring(73, 6).Trim() });
         }
     }
 
@@ -117,7 +117,7 @@ public class SORObservationTests
 
             string[] lines = ExportObs(efb);
             Assert.Equal("15.75", lines.Single(l => l.StartsWith("O 08")).Substring(26, 7).Trim());
-            Assert.Equal("2.750", lines.Single(l => l.StartsWith("O 09")).Substring(66, 6));
+            Assert.Equal("2.750", lines.Single(l => l.StartsWith("O 09")).Substring(66, 6).Trim());
         }
     }
 
