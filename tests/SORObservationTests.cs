@@ -129,13 +129,12 @@ public class SORObservationTests
             efb.NewProject();
             efb.Answer(Efb.Sample("sample.obs")).Menu("MNU_OPEN_OBS");
             var screen = efb.App.MainForm.HHSORObservationControl;
-            efb.Keys("6");
+            efb.Keys("D6");
             // The first page that brings this screen back is the first SOR-type reading, P2's.
-            do
+            for (int i = 0; i == 0 || (efb.Form.CurrentMobileControl != screen && i < efb.App.OBSPages.Count); i++)
                 efb.Keys("2");
-            while (efb.Form.CurrentMobileControl != screen && efb.App.OBSBookmark < efb.App.OBSPages.Count - 1);
             Assert.Same(screen, efb.Form.CurrentMobileControl);
-            Assert.Equal(new[] { "P2", "SOR", "12+34.50", "5.230" }, new[] { Text(efb, "txtPointName"), Text(efb, "cboMode"), Text(efb, "txtStation"), Text(efb, "txtUpper") });
+            Assert.Equal(new[] { "P2", "SOR", "12+34.50", "12.30 L", "5.230" }, new[] { Text(efb, "txtPointName"), Text(efb, "cboMode"), Text(efb, "txtStation"), Text(efb, "txtOffset"), Text(efb, "txtUpper") });
             string imported = screen.LoadedReadingID;
 
             efb.Type("txtStation", "12+40.00");
