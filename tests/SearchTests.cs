@@ -55,13 +55,15 @@ public class SearchTests
             List<string> named = SearchAndWalk(efb, "N", "p1");
             Assert.Equal("P1", efb.App.SearchName);
             Assert.Contains(named, p => Kind(p) != "Segment");
+            Assert.All(named.Where(p => Kind(p) != "Segment"), p => Assert.Equal("Observation", Kind(p)));
             Assert.True(named.Distinct().Count() < all);
 
             List<string> prefixed = SearchAndWalk(efb, "P", "CP");
             Assert.Contains(prefixed, p => Kind(p) == "Setup");
             Assert.Empty(named.Where(p => Kind(p) != "Segment").Intersect(prefixed));
 
-            Assert.NotEmpty(SearchAndWalk(efb, "R", null));
+            // No point of the sample has a reference name: only the segment page matches.
+            Assert.Equal(new[] { "Segment" }, SearchAndWalk(efb, "R", null).Select(Kind).Distinct());
 
             Assert.Equal(all, SearchAndWalk(efb, "A", null).Distinct().Count());
             Assert.Equal("", efb.App.SearchName);
