@@ -8,13 +8,6 @@ using Xunit;
 public class ChainTapingControlTests
 {
     /// <summary>Text of a field (or of the message bar) on the current screen.</summary>
-    private static string Text(Efb efb, string field)
-    {
-        return ((Control)Efb.Field(efb.Form.CurrentMobileControl, field)).Text;
-    }
-
-    private static string Bar(Efb efb) { return Text(efb, "txtMessageBar"); }
-
     /// <summary>A new project whose control point file has units, state plane, NAD and NGVD set
     /// (Ctrl_Pnts > Ctrl Pnt Settings, first item of each list, 0), with a control point for each
     /// name (Ctrl_Pnts > Add Point, name, 0); ends on the switchboard.</summary>
@@ -29,7 +22,7 @@ public class ChainTapingControlTests
             efb.Menu("MNU_CTL_ADD");
             efb.Type("txtPointName", name);
             efb.Keys("0");
-            Assert.Equal("MSG> Saved", Bar(efb));
+            Assert.Equal("MSG> Saved", efb.Bar());
         }
         efb.Keys("\r");
         Assert.Empty(efb.Messages);
@@ -55,14 +48,14 @@ public class ChainTapingControlTests
             efb.Keys("D8");
             Assert.Equal("Chain", efb.Form.CurrentMobileControlName);
             efb.Type("txtChainName", "CL");
-            Assert.Equal("CL1", Text(efb, "txtChainName"));
-            Assert.Equal("EPL", Text(efb, "txtFeature"));
-            Assert.Equal("G", Text(efb, "cboAttribute"));
-            Assert.Equal("1", Text(efb, "cboZone"));
+            Assert.Equal("CL1", efb.Text("txtChainName"));
+            Assert.Equal("EPL", efb.Text("txtFeature"));
+            Assert.Equal("G", efb.Text("cboAttribute"));
+            Assert.Equal("1", efb.Text("cboZone"));
 
             efb.Type("txtPoint", "P");
             efb.Type("txtList", "P1-3");
-            Assert.Equal("P1-3", Text(efb, "txtList"));
+            Assert.Equal("P1-3", efb.Text("txtList"));
             SqlCeDataReader chain = efb.App.Data.Chains.CreatePrimaryDataReader(efb.Form.HHChainControl.LoadedChainID);
             Assert.True(efb.App.Data.Read(chain));
             Assert.Equal("P1,P2,P3", efb.App.Data.Chains.GetString(chain, "ExpandedList"));
@@ -71,19 +64,19 @@ public class ChainTapingControlTests
 
             efb.Type("txtList", "P1-5");
             Assert.StartsWith("Not all the requested points exist:  P1-5", efb.Messages[0]);
-            Assert.Equal("P1-3", Text(efb, "txtList"));
+            Assert.Equal("P1-3", efb.Text("txtList"));
             efb.Type("txtList", "A1-B5");
             efb.Type("txtList", "5,6");
             Assert.Equal(new[] { "Bad shorthand entry: A1-B5", "No prefix defined" }, efb.Messages.GetRange(1, 2));
-            Assert.Equal("P1-3", Text(efb, "txtList"));
+            Assert.Equal("P1-3", efb.Text("txtList"));
 
             efb.Type("txtStation", "12+345");
-            Assert.Equal("MSG> Syntax Error!", Bar(efb));
-            Assert.Equal("", Text(efb, "txtStation"));
+            Assert.Equal("MSG> Syntax Error!", efb.Bar());
+            Assert.Equal("", efb.Text("txtStation"));
             efb.Type("txtStation", "12+34.56");
             efb.Keys("5");
-            Assert.Equal("12+34.56", Text(efb, "txtStation"));
-            Assert.Equal("P1-3", Text(efb, "txtList"));
+            Assert.Equal("12+34.56", efb.Text("txtStation"));
+            Assert.Equal("P1-3", efb.Text("txtList"));
             Assert.Equal(3, efb.Messages.Count);
         }
     }
@@ -98,33 +91,33 @@ public class ChainTapingControlTests
             efb.Type("txtPoint", "P");
             efb.Type("txtList", "P1");
             efb.Keys("8");
-            Assert.Equal("CL2", Text(efb, "txtChainName"));
-            Assert.Equal("P", Text(efb, "txtPoint"));
-            Assert.Equal("EPL", Text(efb, "txtFeature"));
-            Assert.Equal("", Text(efb, "txtList"));
+            Assert.Equal("CL2", efb.Text("txtChainName"));
+            Assert.Equal("P", efb.Text("txtPoint"));
+            Assert.Equal("EPL", efb.Text("txtFeature"));
+            Assert.Equal("", efb.Text("txtList"));
             efb.Type("txtList", "P1");
 
             efb.Type("txtChainName", "CL1");
-            Assert.Equal("P1", Text(efb, "txtList"));
+            Assert.Equal("P1", efb.Text("txtList"));
             efb.Keys("5");
-            Assert.Equal("CL2", Text(efb, "txtChainName"));
+            Assert.Equal("CL2", efb.Text("txtChainName"));
             efb.Keys("4");
-            Assert.Equal("CL1", Text(efb, "txtChainName"));
+            Assert.Equal("CL1", efb.Text("txtChainName"));
 
             efb.Keys("0");
-            Assert.Equal("CL2", Text(efb, "txtChainName"));
+            Assert.Equal("CL2", efb.Text("txtChainName"));
             DataView rows = Directory(efb);
             Assert.Equal(2, rows.Count);
             Assert.Equal("CL1", rows[0]["Name"].ToString());
 
             efb.Answer(DialogResult.Yes).Keys("3");
             Assert.Equal("Do you want to delete this record?", efb.Messages[0]);
-            Assert.Equal("", Text(efb, "txtChainName"));
+            Assert.Equal("", efb.Text("txtChainName"));
             rows = Directory(efb);
             Assert.Single(rows);
             Assert.Equal("CL1", rows[0]["Name"].ToString());
             efb.Keys("3");
-            Assert.Equal("MSG> No Record Selected!", Bar(efb));
+            Assert.Equal("MSG> No Record Selected!", efb.Bar());
         }
     }
 
@@ -136,17 +129,17 @@ public class ChainTapingControlTests
             efb.Keys("D8");
             efb.Type("txtChainName", "CL");
             efb.Type("txtChainName", "CL");
-            Assert.Equal("CL2", Text(efb, "txtChainName"));
+            Assert.Equal("CL2", efb.Text("txtChainName"));
             efb.Type("txtChainName", "CL9");
-            Assert.Equal("MSG> Does not exist!", Bar(efb));
-            Assert.Equal("CL2", Text(efb, "txtChainName"));
+            Assert.Equal("MSG> Does not exist!", efb.Bar());
+            Assert.Equal("CL2", efb.Text("txtChainName"));
 
             efb.Type("txtPoint", "P");
             efb.Type("txtChainName", "CL");
-            Assert.Equal("CL3", Text(efb, "txtChainName"));
+            Assert.Equal("CL3", efb.Text("txtChainName"));
             efb.Type("txtPoint", "P");
-            Assert.Equal("MSG> ERROR Duplicate Point Prefixes!", Bar(efb));
-            Assert.Equal("", Text(efb, "txtPoint"));
+            Assert.Equal("MSG> ERROR Duplicate Point Prefixes!", efb.Bar());
+            Assert.Equal("", efb.Text("txtPoint"));
             int active = 0;
             foreach (DataRowView row in Directory(efb)) if (System.Convert.ToBoolean(row["ActiveEdit"])) active++;
             Assert.Equal(1, active);
@@ -161,15 +154,15 @@ public class ChainTapingControlTests
             efb.Keys("D9");
             Assert.Equal("Taping", efb.Form.CurrentMobileControlName);
             efb.Type("txtPointName", "T");
-            Assert.Equal("T1", Text(efb, "txtPointName"));
+            Assert.Equal("T1", efb.Text("txtPointName"));
             efb.Type("txtOccupied", "CP1");
             efb.Type("txtBacksight", "CP2");
             efb.Keys("H0");
-            Assert.Equal("MSG> No Distance!", Bar(efb));
+            Assert.Equal("MSG> No Distance!", efb.Bar());
             efb.Type("txtDistance", "12.345");
-            Assert.Equal("12.34", Text(efb, "txtDistance"));
+            Assert.Equal("12.34", efb.Text("txtDistance"));
             efb.Keys("0");
-            Assert.Equal("MSG> Saved", Bar(efb));
+            Assert.Equal("MSG> Saved", efb.Bar());
 
             _Common.Survey.ApplicationData.ApplicationData data = efb.App.Data;
             SqlCeDataReader setup = data.Setups.CreatePrimaryDataReader(efb.Form.HHTapingControl.LoadedSetupID);
@@ -187,33 +180,33 @@ public class ChainTapingControlTests
 
             efb.Type("txtDistance", "20");
             efb.Keys("6");
-            Assert.Equal("MSG> Saved", Bar(efb));
+            Assert.Equal("MSG> Saved", efb.Bar());
             efb.Keys("7");
-            Assert.Equal("CP1", Text(efb, "txtBacksight"));
-            Assert.Equal("T1", Text(efb, "txtOccupied"));
-            Assert.Equal("", Text(efb, "txtPointName"));
+            Assert.Equal("CP1", efb.Text("txtBacksight"));
+            Assert.Equal("T1", efb.Text("txtOccupied"));
+            Assert.Equal("", efb.Text("txtPointName"));
             efb.Type("txtPointName", "T");
             efb.Type("txtDistance", "5");
             efb.Keys("09");
-            Assert.Equal("T1", Text(efb, "txtBacksight"));
-            Assert.Equal("T2", Text(efb, "txtOccupied"));
-            Assert.Equal("T3", Text(efb, "txtPointName"));
+            Assert.Equal("T1", efb.Text("txtBacksight"));
+            Assert.Equal("T2", efb.Text("txtOccupied"));
+            Assert.Equal("T3", efb.Text("txtPointName"));
             efb.Type("txtDistance", "7");
             efb.Keys("08");
-            Assert.Equal("T4", Text(efb, "txtPointName"));
-            Assert.Equal("MSG> Next Point Name!", Bar(efb));
+            Assert.Equal("T4", efb.Text("txtPointName"));
+            Assert.Equal("MSG> Next Point Name!", efb.Bar());
 
             efb.Keys("11");
-            Assert.Equal("T2", Text(efb, "txtPointName"));
-            Assert.Equal("T1", Text(efb, "txtOccupied"));
-            Assert.Equal("CP1", Text(efb, "txtBacksight"));
-            Assert.Equal("5", Text(efb, "txtDistance"));
+            Assert.Equal("T2", efb.Text("txtPointName"));
+            Assert.Equal("T1", efb.Text("txtOccupied"));
+            Assert.Equal("CP1", efb.Text("txtBacksight"));
+            Assert.Equal("5", efb.Text("txtDistance"));
             efb.Keys("1");
-            Assert.Equal("T1", Text(efb, "txtPointName"));
-            Assert.Equal("20", Text(efb, "txtDistance"));
-            Assert.Equal("F", Text(efb, "cboAngle"));
+            Assert.Equal("T1", efb.Text("txtPointName"));
+            Assert.Equal("20", efb.Text("txtDistance"));
+            Assert.Equal("F", efb.Text("cboAngle"));
             efb.Keys("2");
-            Assert.Equal("T2", Text(efb, "txtPointName"));
+            Assert.Equal("T2", efb.Text("txtPointName"));
         }
     }
 
@@ -228,21 +221,21 @@ public class ChainTapingControlTests
             {
                 efb.Keys("D9");
                 efb.Type("txtDistance", "10001");
-                Assert.Equal("MSG> ERROR Too Large!", Bar(efb));
+                Assert.Equal("MSG> ERROR Too Large!", efb.Bar());
                 efb.Type("txtDistance", "1.2.3");
-                Assert.Equal("MSG> INVALID VALUE!", Bar(efb));
+                Assert.Equal("MSG> INVALID VALUE!", efb.Bar());
                 efb.Type("txtDistance", "10000.004");
-                Assert.Equal("10000", Text(efb, "txtDistance"));
+                Assert.Equal("10000", efb.Text("txtDistance"));
 
                 efb.Type("txtPointName", "T");
                 efb.Type("txtOccupied", "CP1");
                 efb.Type("txtBacksight", "CP2");
                 efb.Type("txtDistance", "12.345");
-                Assert.Equal("12.34", Text(efb, "txtDistance"));
+                Assert.Equal("12.34", efb.Text("txtDistance"));
                 efb.Keys("H0");
-                Assert.Equal("MSG> Saved", Bar(efb));
+                Assert.Equal("MSG> Saved", efb.Bar());
                 efb.Keys("1");
-                Assert.Equal("12.34", Text(efb, "txtDistance"));
+                Assert.Equal("12.34", efb.Text("txtDistance"));
                 Assert.Empty(efb.Messages);
             }
         }
@@ -261,10 +254,10 @@ public class ChainTapingControlTests
             efb.Keys("CH");
             Assert.Equal("ControlPointFile", efb.Form.CurrentMobileControlName);
             efb.Keys("0");
-            Assert.Equal("MSG> Units Not Set!", Bar(efb));
+            Assert.Equal("MSG> Units Not Set!", efb.Bar());
             efb.Type("txtProjectName", "JOB 7");
             efb.Keys("USNV0");
-            Assert.Equal("MSG> Saved", Bar(efb));
+            Assert.Equal("MSG> Saved", efb.Bar());
 
             SqlCeDataReader file = efb.App.Data.ControlPointFiles.CreatePrimaryDataReader();
             Assert.True(efb.App.Data.Read(file));
@@ -284,7 +277,7 @@ public class ChainTapingControlTests
             efb.Keys("CA");
             Assert.Equal("ControlPoint", efb.Form.CurrentMobileControlName);
             efb.Type("txtPointName", "CP");
-            Assert.Equal("CP1", Text(efb, "txtPointName"));
+            Assert.Equal("CP1", efb.Text("txtPointName"));
             efb.Type("txtEasting", "1000.5");
             efb.Type("txtNorthing", "2000.25");
             efb.Type("txtElevation", "10");
@@ -295,17 +288,17 @@ public class ChainTapingControlTests
             efb.Keys("C");
             efb.Type("txtComment", "IRON ROD");
             efb.Keys("\r0");
-            Assert.Equal("MSG> Saved", Bar(efb));
+            Assert.Equal("MSG> Saved", efb.Bar());
 
             efb.Menu("MNU_CTL_ADD");
-            Assert.Equal("", Text(efb, "txtEasting"));
+            Assert.Equal("", efb.Text("txtEasting"));
             efb.Type("txtPointName", "CP1");
-            Assert.Equal("1000.5", Text(efb, "txtEasting"));
-            Assert.Equal("2000.25", Text(efb, "txtNorthing"));
-            Assert.Equal("10", Text(efb, "txtElevation"));
-            Assert.Equal("0.02", Text(efb, "txtErrY"));
-            Assert.Equal("MON", Text(efb, "txtFeature"));
-            Assert.Equal("P", Text(efb, "cboGeometry"));
+            Assert.Equal("1000.5", efb.Text("txtEasting"));
+            Assert.Equal("2000.25", efb.Text("txtNorthing"));
+            Assert.Equal("10", efb.Text("txtElevation"));
+            Assert.Equal("0.02", efb.Text("txtErrY"));
+            Assert.Equal("MON", efb.Text("txtFeature"));
+            Assert.Equal("P", efb.Text("cboGeometry"));
             Assert.Equal("IRON ROD", efb.Form.HHControlPointControl.ControlPointComment);
 
             efb.Menu("MNU_CTL_ADD");
@@ -313,15 +306,15 @@ public class ChainTapingControlTests
             efb.Type("txtEasting", "5");
             efb.Keys("0");
             efb.Keys("4");
-            Assert.Equal("CP1", Text(efb, "txtPointName"));
+            Assert.Equal("CP1", efb.Text("txtPointName"));
             efb.Keys("5");
-            Assert.Equal("CP2", Text(efb, "txtPointName"));
+            Assert.Equal("CP2", efb.Text("txtPointName"));
 
             efb.Answer(DialogResult.Yes).Menu("MNU_CTL_REMOVE");
             Assert.Equal("Do you want to delete the Control Point: CP2?", efb.Messages[0]);
-            Assert.Equal("CP1", Text(efb, "txtPointName"));
+            Assert.Equal("CP1", efb.Text("txtPointName"));
             efb.Keys("5\rP");
-            Assert.Equal("CP1", Text(efb, "txtPointName"));
+            Assert.Equal("CP1", efb.Text("txtPointName"));
             SqlCeDataReader points = efb.App.Data.ControlPoints.CreatePrimaryDataReader();
             Assert.True(efb.App.Data.Read(points));
             Assert.False(efb.App.Data.Read(points));

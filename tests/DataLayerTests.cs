@@ -24,11 +24,6 @@ public class DataLayerTests
         }
     }
 
-    private static string Text(Efb efb, string field)
-    {
-        return ((Control)Efb.Field(efb.Form.CurrentMobileControl, field)).Text;
-    }
-
     /// <summary>Types a remark on the Data tab's Remarks screen and saves it.</summary>
     private static void Remark(Efb efb, string text)
     {
@@ -49,7 +44,7 @@ public class DataLayerTests
 
             efb.Keys("D1");
             Assert.Equal("SegmentHeader", efb.Form.CurrentMobileControlName);
-            Assert.Equal("Untitled", Text(efb, "txtSegmentName"));
+            Assert.Equal("Untitled", efb.Text("txtSegmentName"));
             Assert.Empty(efb.Messages);
         }
     }
@@ -74,7 +69,7 @@ public class DataLayerTests
             Assert.Equal(first, efb.Form.EFB_Filepath);
             Assert.False(efb.App.Data.Read(efb.App.Data.Remarks.CreatePrimaryDataReader()));
             efb.Keys("D1");
-            Assert.Equal("Untitled", Text(efb, "txtSegmentName"));
+            Assert.Equal("Untitled", efb.Text("txtSegmentName"));
             Assert.Single(efb.Messages);
         }
     }

@@ -118,8 +118,7 @@ public class LandXmlTests
         string xml = ExportedSample();
         using (Efb efb = ImportedSample(false))
         {
-            efb.Answer(xml);
-            efb.Form.OpenLandXml(true);
+            efb.Answer(xml).Menu("MNU_IMPORT_LANDXML");
             Assert.Empty(efb.Messages);
             string[] obs = Export(efb, "MNU_SAVEAS_OBS", "merged.obs");
             Assert.Equal(2, obs.Count(l => l.StartsWith("S 00 CP1")));

@@ -40,16 +40,6 @@ public class ObservationScreenTests
         return efb;
     }
 
-    private static string Bar(Efb efb)
-    {
-        return Text(efb, "txtMessageBar");
-    }
-
-    private static string Text(Efb efb, string field)
-    {
-        return ((Control)Efb.Field(efb.Form.CurrentMobileControl, field)).Text;
-    }
-
     /// <summary>A column of a row read through the program's data layer.</summary>
     private static string Column(Efb efb, _Common.Survey.ApplicationData.DataTableAccess table, string id, string column)
     {
@@ -68,11 +58,11 @@ public class ObservationScreenTests
             efb.Keys("1");
             Assert.Equal("SegmentHeader", efb.Form.CurrentMobileControlName);
             efb.Type("txtSegmentName", "job 12-A");
-            Assert.Equal(" 12-A", Text(efb, "txtSegmentName"));
+            Assert.Equal(" 12-A", efb.Text("txtSegmentName"));
             efb.Type("txtSegmentName", "JOB 12-A");
             efb.Type("txtRemarks", "North road");
             efb.Keys("U0");
-            Assert.Equal("MSG> Saved", Bar(efb));
+            Assert.Equal("MSG> Saved", efb.Bar());
             Assert.Equal("METRIC", efb.App.Project_Units);
             Assert.Equal("JOB 12-A", Column(efb, efb.App.Data.Segments, efb.App.ActiveSegmentID, "ProjectName"));
             Assert.Equal("North road", Column(efb, efb.App.Data.Segments, efb.App.ActiveSegmentID, "Remarks"));
@@ -88,14 +78,14 @@ public class ObservationScreenTests
             efb.Keys("2");
             Assert.Equal("Calibration", efb.Form.CurrentMobileControlName);
             efb.Keys("0");
-            Assert.Equal("MSG> ERROR No Brand!", Bar(efb));
+            Assert.Equal("MSG> ERROR No Brand!", efb.Bar());
             efb.Type("txtTemperature", "130");
-            Assert.Equal("", Text(efb, "txtTemperature"));
-            Assert.Equal("MSG> Range 0F to 120F", Bar(efb));
+            Assert.Equal("", efb.Text("txtTemperature"));
+            Assert.Equal("MSG> Range 0F to 120F", efb.Bar());
             efb.Type("txtTemperature", "72");
             efb.Keys("BBM");
-            Assert.Equal(new[] { "GENERIC", "TS2", "2", "2", "100" }, new[] { Text(efb, "cboMake"), Text(efb, "cboModel"),
-                Text(efb, "txtEDMError"), Text(efb, "txtEDMppm"), Text(efb, "txtStadia") });
+            Assert.Equal(new[] { "GENERIC", "TS2", "2", "2", "100" }, new[] { efb.Text("cboMake"), efb.Text("cboModel"),
+                efb.Text("txtEDMError"), efb.Text("txtEDMppm"), efb.Text("txtStadia") });
             efb.Keys("AA0");
             Assert.Equal("AxisTest", efb.Form.CurrentMobileControlName);
             Assert.Equal("AXIS", efb.App.ActiveTestModePending);
@@ -127,7 +117,7 @@ public class ObservationScreenTests
             efb.Keys("\r3");
             Assert.Equal("AxisTest", efb.Form.CurrentMobileControlName);
             AxisShots(efb, "190 0 20", "190 0 22");
-            Assert.Equal("MSG> Test Complete!", Bar(efb));
+            Assert.Equal("MSG> Test Complete!", efb.Bar());
             Assert.Equal("", efb.App.ActiveTestModePending);
             Assert.Equal("R", Column(efb, efb.App.Data.AxisTests, efb.Form.HHAxisTestControl.LoadedAxisTestID, "TelescopeOrient"));
             Assert.StartsWith("Axis Test;   N:  2 HD", Column(efb, efb.App.Data.Remarks, efb.App.ActiveRemarkID, "Comment"));
@@ -142,23 +132,23 @@ public class ObservationScreenTests
         {
             Assert.Equal("LevelTest", efb.Form.CurrentMobileControlName);
             efb.Type("txtRodA", "31");
-            Assert.Equal("MSG> Range 0 to 30", Bar(efb));
+            Assert.Equal("MSG> Range 0 to 30", efb.Bar());
             foreach (string[] box in new[] { new[] { "txtRodA", "5.423" }, new[] { "txtRodB", "2.677" }, new[] { "txtRodC", "5.424" } })
                 efb.Type(box[0], box[1]);
             efb.Keys("0");
-            Assert.Equal("MSG> Incomplete Data!", Bar(efb));
+            Assert.Equal("MSG> Incomplete Data!", efb.Bar());
             efb.Type("txtRodD", "2.646");
             efb.Keys("0");
-            Assert.Equal("MSG> Set D to 2.678", Bar(efb));
+            Assert.Equal("MSG> Set D to 2.678", efb.Bar());
             efb.Keys("0");
-            Assert.Equal("MSG> Test complete.", Bar(efb));
+            Assert.Equal("MSG> Test complete.", efb.Bar());
 
             efb.Keys("\r2");
             efb.Keys("0");
             foreach (string[] box in new[] { new[] { "txtRodA", "5.423" }, new[] { "txtRodB", "2.677" }, new[] { "txtRodC", "5.424" }, new[] { "txtRodD", "2.678" } })
                 efb.Type(box[0], box[1]);
             efb.Keys("0");
-            Assert.Equal("MSG> Peg Test OK", Bar(efb));
+            Assert.Equal("MSG> Peg Test OK", efb.Bar());
         }
     }
 
@@ -170,15 +160,15 @@ public class ObservationScreenTests
             efb.Keys("\r4");
             Assert.Equal("Setup", efb.Form.CurrentMobileControlName);
             efb.Type("txtPointName", "CP");
-            Assert.Equal(new[] { "CP1", "MON", "MSG> New Point name" }, new[] { Text(efb, "txtPointName"), Text(efb, "txtFeature"), Bar(efb) });
+            Assert.Equal(new[] { "CP1", "MON", "MSG> New Point name" }, new[] { efb.Text("txtPointName"), efb.Text("txtFeature"), efb.Bar() });
             efb.Type("txtReference", "REF 1");
             efb.Type("txtInstrument", "20");
-            Assert.Equal("MSG> Range -12,15 ft", Bar(efb));
+            Assert.Equal("MSG> Range -12,15 ft", efb.Bar());
             efb.Keys("0");
-            Assert.Equal("MSG> ERR No I: value!", Bar(efb));
+            Assert.Equal("MSG> ERR No I: value!", efb.Bar());
             efb.Type("txtInstrument", "5.123");
             efb.Keys("0");
-            Assert.Equal("MSG> Saved", Bar(efb));
+            Assert.Equal("MSG> Saved", efb.Bar());
             string first = efb.App.ActiveSetupID;
             Assert.Equal("5.12", Column(efb, efb.App.Data.Setups, first, "InstrumentHeight"));
 
@@ -188,12 +178,12 @@ public class ObservationScreenTests
             Assert.Equal("True", Column(efb, efb.App.Data.Setups, first, "Modified"));
 
             efb.Keys("8");
-            Assert.Equal(new[] { "CP2", "", "MSG> Next Setup Name" }, new[] { Text(efb, "txtPointName"), Text(efb, "txtInstrument"), Bar(efb) });
+            Assert.Equal(new[] { "CP2", "", "MSG> Next Setup Name" }, new[] { efb.Text("txtPointName"), efb.Text("txtInstrument"), efb.Bar() });
             efb.Type("txtPointName", "CP1");
-            Assert.Equal(new[] { "REF_1", "MSG> Existing Name" }, new[] { Text(efb, "txtReference"), Bar(efb) });
+            Assert.Equal(new[] { "REF_1", "MSG> Existing Name" }, new[] { efb.Text("txtReference"), efb.Bar() });
             efb.Type("txtInstrument", "4");
             efb.Keys("7");
-            Assert.Equal(new[] { "", "MSG> Reuse Setup" }, new[] { Text(efb, "txtInstrument"), Bar(efb) });
+            Assert.Equal(new[] { "", "MSG> Reuse Setup" }, new[] { efb.Text("txtInstrument"), efb.Bar() });
         }
     }
 
@@ -204,26 +194,26 @@ public class ObservationScreenTests
         {
             Assert.Equal("HVDObservation", efb.Form.CurrentMobileControlName);
             efb.Type("txtPointName", "CP1");
-            Assert.Equal("MSG> Same as Setup!!!", Bar(efb));
+            Assert.Equal("MSG> Same as Setup!!!", efb.Bar());
             efb.Type("txtPointName", "P");
-            Assert.Equal(new[] { "P1", "EP" }, new[] { Text(efb, "txtPointName"), Text(efb, "txtFeature") });
+            Assert.Equal(new[] { "P1", "EP" }, new[] { efb.Text("txtPointName"), efb.Text("txtFeature") });
             efb.Type("txtHorizontal", "10 60 0");
-            Assert.Equal("MSG> ERROR Horz. Min.", Bar(efb));
+            Assert.Equal("MSG> ERROR Horz. Min.", efb.Bar());
             efb.Type("txtZenith", "90 0 60");
-            Assert.Equal("MSG> ERROR Vert. Sec.", Bar(efb));
+            Assert.Equal("MSG> ERROR Vert. Sec.", efb.Bar());
             efb.Type("txtHorizontal", "10 20 30");
             efb.Type("txtZenith", "270 0 0");
             efb.Type("txtDistance", "100.123");
             efb.Type("txtEccentricity", "31");
-            Assert.Equal("MSG> ERROR Too Large!", Bar(efb));
+            Assert.Equal("MSG> ERROR Too Large!", efb.Bar());
             efb.Type("txtEccentricity", "1.5L");
             efb.Keys("0");
-            Assert.Equal("MSG> No target height", Bar(efb));
+            Assert.Equal("MSG> No target height", efb.Bar());
             efb.Type("txtTarget", "5");
-            Assert.Equal(new[] { "10 20 30", "270 0 0", "R", "100.12 S", "5.00", "1.50 L" }, new[] { Text(efb, "txtHorizontal"),
-                Text(efb, "txtZenith"), Text(efb, "cboTelescopeFace"), Text(efb, "txtDistance"), Text(efb, "txtTarget"), Text(efb, "txtEccentricity") });
+            Assert.Equal(new[] { "10 20 30", "270 0 0", "R", "100.12 S", "5.00", "1.50 L" }, new[] { efb.Text("txtHorizontal"),
+                efb.Text("txtZenith"), efb.Text("cboTelescopeFace"), efb.Text("txtDistance"), efb.Text("txtTarget"), efb.Text("txtEccentricity") });
             efb.Keys("0");
-            Assert.Equal("MSG> Saved", Bar(efb));
+            Assert.Equal("MSG> Saved", efb.Bar());
             string reading = efb.App.ActiveReadingID;
             Assert.Equal("20", Column(efb, efb.App.Data.ObservationReadings, reading, "HorizMin"));
             Assert.Equal("100.12", Column(efb, efb.App.Data.ObservationReadings, reading, "Distance"));
@@ -250,10 +240,10 @@ public class ObservationScreenTests
             efb.Type("txtPointName", "P");
             Shoot(efb, "10 0 0");
             efb.Keys("7");
-            Assert.Equal(new[] { "P1", "", "MSG> Multiple Turns" }, new[] { Text(efb, "txtPointName"), Text(efb, "txtHorizontal"), Bar(efb) });
+            Assert.Equal(new[] { "P1", "", "MSG> Multiple Turns" }, new[] { efb.Text("txtPointName"), efb.Text("txtHorizontal"), efb.Bar() });
             Shoot(efb, "10 0 5");
             efb.Keys("8");
-            Assert.Equal(new[] { "P2", "MSG> Next Point Name" }, new[] { Text(efb, "txtPointName"), Bar(efb) });
+            Assert.Equal(new[] { "P2", "MSG> Next Point Name" }, new[] { efb.Text("txtPointName"), efb.Bar() });
             Shoot(efb, "20 0 0");
             string p2 = efb.App.ActiveReadingID;
 
@@ -268,9 +258,9 @@ public class ObservationScreenTests
             Assert.DoesNotContain(efb.App.OBSPages, p => p.EndsWith("ReadingID=" + modified));
 
             efb.Keys("4");
-            Assert.Equal(new[] { "P2", "" }, new[] { Text(efb, "txtPointName"), Text(efb, "txtHorizontal") });
+            Assert.Equal(new[] { "P2", "" }, new[] { efb.Text("txtPointName"), efb.Text("txtHorizontal") });
             efb.Keys("5");
-            Assert.Equal("P2", Text(efb, "txtPointName"));
+            Assert.Equal("P2", efb.Text("txtPointName"));
 
             efb.Answer(DialogResult.Yes).Keys("P");
             Assert.Equal(2, efb.App.Position_Set);
@@ -306,12 +296,12 @@ public class ObservationScreenTests
             Assert.Equal("FeatureAttribPrompt", efb.Form.CurrentMobileControlName);
             efb.Keys("BO");
             Assert.Equal("Setup", efb.Form.CurrentMobileControlName);
-            Assert.Equal(new[] { "TR1", "F", "TREE" }, new[] { Text(efb, "txtPointName"), Text(efb, "cboAttribute"), Text(efb, "txtFeature") });
+            Assert.Equal(new[] { "TR1", "F", "TREE" }, new[] { efb.Text("txtPointName"), efb.Text("cboAttribute"), efb.Text("txtFeature") });
 
             efb.Menu("MNU_FILE_CEFBMODE");
             Assert.False(efb.App.CEFB_Mode);
             efb.Type("txtFeature", "MON");
-            Assert.Equal(new[] { "Setup", "TR1", "F" }, new[] { efb.Form.CurrentMobileControlName, Text(efb, "txtPointName"), Text(efb, "cboAttribute") });
+            Assert.Equal(new[] { "Setup", "TR1", "F" }, new[] { efb.Form.CurrentMobileControlName, efb.Text("txtPointName"), efb.Text("cboAttribute") });
         }
     }
 
@@ -343,17 +333,17 @@ public class ObservationScreenTests
             efb.Keys("S");
             Assert.Equal("FCBCase1", efb.Form.CurrentMobileControlName);
             efb.Keys("S");
-            Assert.Equal(new[] { "Setup", "MON-IRON" }, new[] { efb.Form.CurrentMobileControlName, Text(efb, "txtFeature") });
+            Assert.Equal(new[] { "Setup", "MON-IRON" }, new[] { efb.Form.CurrentMobileControlName, efb.Text("txtFeature") });
 
             efb.Type("txtPointName", "TR");
-            Assert.Equal("TREE", Text(efb, "txtFeature"));
+            Assert.Equal("TREE", efb.Text("txtFeature"));
             efb.Keys("-");
             Assert.Equal("FCBCase1", efb.Form.CurrentMobileControlName);
             efb.Keys("S");
             Assert.Equal("FCBCase2", efb.Form.CurrentMobileControlName);
             efb.Type("textBox1", "12");
             efb.Keys("S");
-            Assert.Equal(new[] { "Setup", "TREE-OAK D12" }, new[] { efb.Form.CurrentMobileControlName, Text(efb, "txtFeature") });
+            Assert.Equal(new[] { "Setup", "TREE-OAK D12" }, new[] { efb.Form.CurrentMobileControlName, efb.Text("txtFeature") });
             efb.Type("txtInstrument", "5");
             efb.Keys("0");
             Assert.Equal("TREE-OAK D12", Column(efb, efb.App.Data.PointList, efb.App.ActivePointListID, "FeatureCode"));
@@ -388,7 +378,7 @@ public class ObservationScreenTests
         {
             AxisShots(efb, "189 59 20", "189 59 22");
             Assert.Equal("COR  H: -20.0", ((Label)Efb.Field(efb.Form.CurrentMobileControl, "lblCorH")).Text);
-            Assert.Equal("MSG> CHECK RESULTS!", Bar(efb));
+            Assert.Equal("MSG> CHECK RESULTS!", efb.Bar());
         }
     }
 
@@ -401,12 +391,12 @@ public class ObservationScreenTests
             foreach (string[] name in new[] { new[] { "A1B", "Invalid Point Name" }, new[] { "ABCDEFGH", "Prefix Too Long!" }, new[] { "CP7", "Doesn't exist!" } })
             {
                 efb.Type("txtPointName", name[0]);
-                Assert.Equal(new[] { "", "MSG> " + name[1] }, new[] { Text(efb, "txtPointName"), Bar(efb) });
+                Assert.Equal(new[] { "", "MSG> " + name[1] }, new[] { efb.Text("txtPointName"), efb.Bar() });
             }
             efb.Type("txtPointName", "CP");
             efb.Type("txtInstrument", "5");
             efb.Keys("0");
-            Assert.Equal("MSG> Do Axis Test!", Bar(efb));
+            Assert.Equal("MSG> Do Axis Test!", efb.Bar());
         }
     }
 
@@ -420,18 +410,18 @@ public class ObservationScreenTests
                 new[] { "txtDistance", "1000000", "Distance Too Big" }, new[] { "txtTarget", "150", "Range -30 to 100" } })
             {
                 efb.Type(entry[0], entry[1]);
-                Assert.Equal(new[] { "", "MSG> " + entry[2] }, new[] { Text(efb, entry[0]), Bar(efb) });
+                Assert.Equal(new[] { "", "MSG> " + entry[2] }, new[] { efb.Text(entry[0]), efb.Bar() });
             }
             efb.Keys("M");
             efb.Type("txtDistance", "100 S");
-            Assert.Equal(new[] { "HD", "MSG> H distance only!" }, new[] { Text(efb, "cboMode"), Bar(efb) });
+            Assert.Equal(new[] { "HD", "MSG> H distance only!" }, new[] { efb.Text("cboMode"), efb.Bar() });
             efb.Keys("MME");
-            Assert.Equal(new[] { "H", "MSG> Wrong mode!" }, new[] { Text(efb, "cboMode"), Bar(efb) });
+            Assert.Equal(new[] { "H", "MSG> Wrong mode!" }, new[] { efb.Text("cboMode"), efb.Bar() });
             efb.Keys("D");
-            Assert.Equal("MSG> Can't Modify D:", Bar(efb));
+            Assert.Equal("MSG> Can't Modify D:", efb.Bar());
             efb.Type("txtTarget", "5");
             efb.Keys("0");
-            Assert.Equal("MSG> Missing H", Bar(efb));
+            Assert.Equal("MSG> Missing H", efb.Bar());
         }
     }
 }

@@ -75,11 +75,6 @@ public class PollingTests : IDisposable
         efb.Type("txtTarget", "5");
     }
 
-    private static string Text(Efb efb, string field)
-    {
-        return ((Control)Efb.Field(efb.Form.CurrentMobileControl, field)).Text;
-    }
-
     [Fact]
     public void HvdKey9ShowsTheMeasurementAndSaveStoresIt()
     {
@@ -87,7 +82,7 @@ public class PollingTests : IDisposable
         {
             OpenHvd(efb);
             Poll(efb);
-            Assert.Equal(new[] { "123 45 6", "90 0 10", "100.123 S" }, new[] { Text(efb, "txtHorizontal"), Text(efb, "txtZenith"), Text(efb, "txtDistance") });
+            Assert.Equal(new[] { "123 45 6", "90 0 10", "100.123 S" }, new[] { efb.Text("txtHorizontal"), efb.Text("txtZenith"), efb.Text("txtDistance") });
 
             efb.Keys("0");
             System.Data.SqlServerCe.SqlCeDataReader reading = efb.App.Data.ObservationReadings.CreatePrimaryDataReader(efb.App.ActiveReadingID);
@@ -107,7 +102,7 @@ public class PollingTests : IDisposable
             efb.Keys("2BAA0");
             Assert.Equal("AxisTest", efb.Form.CurrentMobileControlName);
             Poll(efb);
-            Assert.Equal(new[] { "123 45 6", "269 59 50", "R" }, new[] { Text(efb, "txtHorizontal"), Text(efb, "txtVertical"), Text(efb, "txtTelescopeFace") });
+            Assert.Equal(new[] { "123 45 6", "269 59 50", "R" }, new[] { efb.Text("txtHorizontal"), efb.Text("txtVertical"), efb.Text("txtTelescopeFace") });
         }
     }
 
@@ -118,10 +113,10 @@ public class PollingTests : IDisposable
         {
             OpenHvd(efb);
             Poll(efb);
-            Assert.Equal("MSG> Gun Not Responding", Text(efb, "txtMessageBar"));
+            Assert.Equal("MSG> Gun Not Responding", efb.Text("txtMessageBar"));
             Poll(efb);
-            Assert.Equal("MSG> Gun Not Responding", Text(efb, "txtMessageBar"));
-            Assert.Equal("", Text(efb, "txtHorizontal"));
+            Assert.Equal("MSG> Gun Not Responding", efb.Text("txtMessageBar"));
+            Assert.Equal("", efb.Text("txtHorizontal"));
         }
     }
 
@@ -148,9 +143,9 @@ public class PollingTests : IDisposable
             Assert.Equal("METRIC", efb.App.Project_Units);
             OpenHvd(efb);
             efb.Keys("M");
-            Assert.Equal("HD", Text(efb, "cboMode"));
+            Assert.Equal("HD", efb.Text("cboMode"));
             Poll(efb);
-            Assert.Equal(new[] { "123 45 6", "", "30.054 H", "R" }, new[] { Text(efb, "txtHorizontal"), Text(efb, "txtZenith"), Text(efb, "txtDistance"), Text(efb, "cboTelescopeFace") });
+            Assert.Equal(new[] { "123 45 6", "", "30.054 H", "R" }, new[] { efb.Text("txtHorizontal"), efb.Text("txtZenith"), efb.Text("txtDistance"), efb.Text("cboTelescopeFace") });
         }
     }
 
@@ -161,10 +156,10 @@ public class PollingTests : IDisposable
         {
             OpenHvd(efb);
             efb.Keys("9");
-            Assert.StartsWith("MSG> Gun Port Error: ", Text(efb, "txtMessageBar"));
+            Assert.StartsWith("MSG> Gun Port Error: ", efb.Text("txtMessageBar"));
             efb.App.Settings_XML.DocumentElement.RemoveChild(efb.App.Settings_XML.SelectSingleNode("/EFBMetaData/Polling"));
             efb.Keys("9");
-            Assert.Equal("MSG> No Gun Port Set!", Text(efb, "txtMessageBar"));
+            Assert.Equal("MSG> No Gun Port Set!", efb.Text("txtMessageBar"));
         }
     }
 }
