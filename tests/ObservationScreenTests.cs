@@ -40,16 +40,6 @@ public class ObservationScreenTests
         return efb;
     }
 
-    /// <summary>A column of a row read through the program's data layer.</summary>
-    private static string Column(Efb efb, _Common.Survey.ApplicationData.DataTableAccess table, string id, string column)
-    {
-        SqlCeDataReader reader = table.CreatePrimaryDataReader(id);
-        Assert.True(efb.App.Data.Read(reader));
-        string value = table.GetString(reader, column);
-        efb.App.Data.CloseAndDispose(reader);
-        return value;
-    }
-
     [Fact]
     public void SegmentHeaderSavesNameUnitsAndRemarks()
     {
@@ -64,8 +54,8 @@ public class ObservationScreenTests
             efb.Keys("U0");
             Assert.Equal("MSG> Saved", efb.Bar());
             Assert.Equal("METRIC", efb.App.Project_Units);
-            Assert.Equal("JOB 12-A", Column(efb, efb.App.Data.Segments, efb.App.ActiveSegmentID, "ProjectName"));
-            Assert.Equal("North road", Column(efb, efb.App.Data.Segments, efb.App.ActiveSegmentID, "Remarks"));
+            Assert.Equal("JOB 12-A", efb.Column(efb.App.Data.Segments, efb.App.ActiveSegmentID, "ProjectName"));
+            Assert.Equal("North road", efb.Column(efb.App.Data.Segments, efb.App.ActiveSegmentID, "Remarks"));
             Assert.Empty(efb.Messages);
         }
     }
@@ -90,8 +80,8 @@ public class ObservationScreenTests
             Assert.Equal("AxisTest", efb.Form.CurrentMobileControlName);
             Assert.Equal("AXIS", efb.App.ActiveTestModePending);
             Assert.Equal("GENERIC", efb.App.TS_Make);
-            Assert.Equal("TS2", Column(efb, efb.App.Data.Calibrations, efb.App.ActiveCalibrationID, "Model"));
-            Assert.Equal("72", Column(efb, efb.App.Data.Calibrations, efb.App.ActiveCalibrationID, "Temperature"));
+            Assert.Equal("TS2", efb.Column(efb.App.Data.Calibrations, efb.App.ActiveCalibrationID, "Model"));
+            Assert.Equal("72", efb.Column(efb.App.Data.Calibrations, efb.App.ActiveCalibrationID, "Temperature"));
         }
     }
 
@@ -119,8 +109,8 @@ public class ObservationScreenTests
             AxisShots(efb, "190 0 20", "190 0 22");
             Assert.Equal("MSG> Test Complete!", efb.Bar());
             Assert.Equal("", efb.App.ActiveTestModePending);
-            Assert.Equal("R", Column(efb, efb.App.Data.AxisTests, efb.Form.HHAxisTestControl.LoadedAxisTestID, "TelescopeOrient"));
-            Assert.StartsWith("Axis Test;   N:  2 HD", Column(efb, efb.App.Data.Remarks, efb.App.ActiveRemarkID, "Comment"));
+            Assert.Equal("R", efb.Column(efb.App.Data.AxisTests, efb.Form.HHAxisTestControl.LoadedAxisTestID, "TelescopeOrient"));
+            Assert.StartsWith("Axis Test;   N:  2 HD", efb.Column(efb.App.Data.Remarks, efb.App.ActiveRemarkID, "Comment"));
             Assert.Equal("COR  H: 10.0", ((Label)Efb.Field(efb.Form.CurrentMobileControl, "lblCorH")).Text);
         }
     }
@@ -170,12 +160,12 @@ public class ObservationScreenTests
             efb.Keys("0");
             Assert.Equal("MSG> Saved", efb.Bar());
             string first = efb.App.ActiveSetupID;
-            Assert.Equal("5.12", Column(efb, efb.App.Data.Setups, first, "InstrumentHeight"));
+            Assert.Equal("5.12", efb.Column(efb.App.Data.Setups, first, "InstrumentHeight"));
 
             efb.Answer(DialogResult.Yes).Keys("6");
             Assert.Contains("Do you want to modify this record?", efb.Messages);
             Assert.NotEqual(first, efb.App.ActiveSetupID);
-            Assert.Equal("True", Column(efb, efb.App.Data.Setups, first, "Modified"));
+            Assert.Equal("True", efb.Column(efb.App.Data.Setups, first, "Modified"));
 
             efb.Keys("8");
             Assert.Equal(new[] { "CP2", "", "MSG> Next Setup Name" }, new[] { efb.Text("txtPointName"), efb.Text("txtInstrument"), efb.Bar() });
@@ -215,9 +205,9 @@ public class ObservationScreenTests
             efb.Keys("0");
             Assert.Equal("MSG> Saved", efb.Bar());
             string reading = efb.App.ActiveReadingID;
-            Assert.Equal("20", Column(efb, efb.App.Data.ObservationReadings, reading, "HorizMin"));
-            Assert.Equal("100.12", Column(efb, efb.App.Data.ObservationReadings, reading, "Distance"));
-            Assert.Equal("L", Column(efb, efb.App.Data.ObservationReadings, reading, "EccentricOrientation"));
+            Assert.Equal("20", efb.Column(efb.App.Data.ObservationReadings, reading, "HorizMin"));
+            Assert.Equal("100.12", efb.Column(efb.App.Data.ObservationReadings, reading, "Distance"));
+            Assert.Equal("L", efb.Column(efb.App.Data.ObservationReadings, reading, "EccentricOrientation"));
             Assert.Empty(efb.Messages);
         }
     }
@@ -249,12 +239,12 @@ public class ObservationScreenTests
 
             efb.Type("txtTarget", "6");
             efb.Answer(DialogResult.Yes).Keys("6");
-            Assert.Equal("True", Column(efb, efb.App.Data.ObservationReadings, p2, "Modified"));
+            Assert.Equal("True", efb.Column(efb.App.Data.ObservationReadings, p2, "Modified"));
             string modified = efb.Form.HHHVDObservationControl.LoadedReadingID;
-            Assert.Equal("6", Column(efb, efb.App.Data.ObservationReadings, modified, "TargetHeight"));
+            Assert.Equal("6", efb.Column(efb.App.Data.ObservationReadings, modified, "TargetHeight"));
 
             efb.Answer(DialogResult.Yes).Keys("3");
-            Assert.Equal("True", Column(efb, efb.App.Data.ObservationReadings, modified, "Deleted"));
+            Assert.Equal("True", efb.Column(efb.App.Data.ObservationReadings, modified, "Deleted"));
             Assert.DoesNotContain(efb.App.OBSPages, p => p.EndsWith("ReadingID=" + modified));
 
             efb.Keys("4");
@@ -317,7 +307,7 @@ public class ObservationScreenTests
             efb.Keys("\r");
             Assert.Equal("HVDObservation", efb.Form.CurrentMobileControlName);
             Shoot(efb, "10 0 0");
-            Assert.Equal("Gate post", Column(efb, efb.App.Data.PointList, efb.App.ActivePointListID, "Comment"));
+            Assert.Equal("Gate post", efb.Column(efb.App.Data.PointList, efb.App.ActivePointListID, "Comment"));
         }
     }
 
@@ -346,7 +336,7 @@ public class ObservationScreenTests
             Assert.Equal(new[] { "Setup", "TREE-OAK D12" }, new[] { efb.Form.CurrentMobileControlName, efb.Text("txtFeature") });
             efb.Type("txtInstrument", "5");
             efb.Keys("0");
-            Assert.Equal("TREE-OAK D12", Column(efb, efb.App.Data.PointList, efb.App.ActivePointListID, "FeatureCode"));
+            Assert.Equal("TREE-OAK D12", efb.Column(efb.App.Data.PointList, efb.App.ActivePointListID, "FeatureCode"));
         }
     }
 

@@ -25,11 +25,6 @@ public class SORObservationTests
             efb.Type(fields_and_values[i], fields_and_values[i + 1]);
     }
 
-    private static string Text(Efb efb, string field)
-    {
-        return ((Control)Efb.Field(efb.Form.CurrentMobileControl, field)).Text;
-    }
-
     /// <summary>A value of an ObservationReadings row, read with the data layer's own getter.</summary>
     private static T Reading<T>(Efb efb, string reading_id, System.Func<System.Data.SqlServerCe.SqlCeDataReader, T> get)
     {
@@ -38,12 +33,6 @@ public class SORObservationTests
         T value = get(reader);
         efb.App.Data.CloseAndDispose(reader);
         return value;
-    }
-
-    /// <summary>A column as text ("" for NULL).</summary>
-    private static string Column(Efb efb, string reading_id, string column)
-    {
-        return Reading(efb, reading_id, r => efb.App.Data.ObservationReadings.GetString(r, column));
     }
 
     private static bool Flag(Efb efb, string reading_id, string column)
@@ -72,10 +61,10 @@ public class SORObservationTests
             Enter(efb, "txtPointName", "P", "txtStation", "12+34.50", "txtOffset", "12.30 L",
                   "txtUpper", "5.23", "txtMiddle", "4.11", "txtLower", "2.99");
             efb.Keys("0");
-            Assert.Equal("MSG> Saved", Text(efb, "txtMessageBar"));
+            Assert.Equal("MSG> Saved", efb.Bar());
 
             string reading = efb.App.ActiveReadingID;
-            Assert.Equal("SOR", Column(efb, reading, "Type"));
+            Assert.Equal("SOR", efb.Column(efb.App.Data.ObservationReadings, reading, "Type"));
             Assert.Equal(1234.5, Number(efb, reading, "Station"), 6);
             Assert.Equal(-12.3, Number(efb, reading, "Offset"), 6);
             Assert.Equal(5.23, Number(efb, reading, "UpperHair"), 6);
@@ -97,23 +86,23 @@ public class SORObservationTests
             efb.Keys("M");
             Enter(efb, "txtPointName", "P", "txtStation", "12+84.50", "txtOffset", "15.75");
             efb.Keys("U");
-            Assert.Equal("MSG> Can't Modify U:", Text(efb, "txtMessageBar"));
+            Assert.Equal("MSG> Can't Modify U:", efb.Bar());
             efb.Keys("0");
             string so = efb.App.ActiveReadingID;
-            Assert.Equal("SO", Column(efb, so, "Type"));
-            Assert.Equal("", Column(efb, so, "UpperHair"));
+            Assert.Equal("SO", efb.Column(efb.App.Data.ObservationReadings, so, "Type"));
+            Assert.Equal("", efb.Column(efb.App.Data.ObservationReadings, so, "UpperHair"));
 
             efb.Keys("8M");
             Enter(efb, "txtUpper", "3.50", "txtMiddle", "3.60");
-            Assert.Equal("MSG> " + efb.App.ValidateRodReadings("X", "3.50", "3.60", ""), Text(efb, "txtMessageBar"));
-            Assert.Equal("", Text(efb, "txtMiddle"));
+            Assert.Equal("MSG> " + efb.App.ValidateRodReadings("X", "3.50", "3.60", ""), efb.Bar());
+            Assert.Equal("", efb.Text("txtMiddle"));
             efb.Keys("0");
             Assert.Equal(so, efb.App.ActiveReadingID);
 
             Enter(efb, "txtMiddle", "2.75", "txtLower", "2.00");
             efb.Keys("0");
-            Assert.Equal("R", Column(efb, efb.App.ActiveReadingID, "Type"));
-            Assert.Equal("", Column(efb, efb.App.ActiveReadingID, "Station"));
+            Assert.Equal("R", efb.Column(efb.App.Data.ObservationReadings, efb.App.ActiveReadingID, "Type"));
+            Assert.Equal("", efb.Column(efb.App.Data.ObservationReadings, efb.App.ActiveReadingID, "Station"));
 
             string[] lines = ExportObs(efb);
             Assert.Equal("15.75", lines.Single(l => l.StartsWith("O 08")).Substring(26, 7).Trim());
@@ -134,7 +123,7 @@ public class SORObservationTests
             for (int i = 0; i == 0 || (efb.Form.CurrentMobileControl != screen && i < efb.App.OBSPages.Count); i++)
                 efb.Keys("2");
             Assert.Same(screen, efb.Form.CurrentMobileControl);
-            Assert.Equal(new[] { "P2", "SOR", "12+34.50", "12.30 L", "5.230" }, new[] { Text(efb, "txtPointName"), Text(efb, "cboMode"), Text(efb, "txtStation"), Text(efb, "txtOffset"), Text(efb, "txtUpper") });
+            Assert.Equal(new[] { "P2", "SOR", "12+34.50", "12.30 L", "5.230" }, new[] { efb.Text("txtPointName"), efb.Text("cboMode"), efb.Text("txtStation"), efb.Text("txtOffset"), efb.Text("txtUpper") });
             string imported = screen.LoadedReadingID;
 
             efb.Type("txtStation", "12+40.00");
@@ -169,8 +158,8 @@ public class SORObservationTests
             Assert.Equal("FeatureAttribPrompt", efb.Form.CurrentMobileControlName);
             efb.Keys("BO");
             Assert.Equal("SORObservation", efb.Form.CurrentMobileControlName);
-            Assert.Equal("MON-IRON", Text(efb, "txtFeature"));
-            Assert.StartsWith("CP", Text(efb, "txtPointName"));
+            Assert.Equal("MON-IRON", efb.Text("txtFeature"));
+            Assert.StartsWith("CP", efb.Text("txtPointName"));
             Assert.Equal("NEAR CURB", screen.ObservationComment);
         }
     }
