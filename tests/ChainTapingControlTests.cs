@@ -29,13 +29,16 @@ public class ChainTapingControlTests
         return efb;
     }
 
-    /// <summary>The rows of the chain directory (chain screen key 7); Enter returns to the chain.</summary>
+    /// <summary>The rows of the chain directory (chain screen key 7); Enter, pressed in the grid,
+    /// returns to the chain.</summary>
     private static DataView Directory(Efb efb)
     {
         efb.Keys("7");
         Assert.Equal("ChainDirectory", efb.Form.CurrentMobileControlName);
-        DataView rows = (DataView)((DataGrid)Efb.Field(efb.Form.CurrentMobileControl, "dataGrid1")).DataSource;
-        efb.Keys("\r");
+        DataGrid grid = (DataGrid)Efb.Field(efb.Form.CurrentMobileControl, "dataGrid1");
+        DataView rows = (DataView)grid.DataSource;
+        Message enter = Message.Create(grid.Handle, 0x100, (System.IntPtr)Keys.Enter, System.IntPtr.Zero);
+        grid.PreProcessMessage(ref enter);
         Assert.Equal("Chain", efb.Form.CurrentMobileControlName);
         return rows;
     }

@@ -18,6 +18,27 @@ public class StartupTests
         }
     }
 
+    /// <summary>The screens made at start keep the widths their designers give (a field each), and
+    /// the Search screen's OK button stands above its message bar.</summary>
+    [Fact]
+    public void ScreensKeepTheirDesignerLayout()
+    {
+        using (Efb efb = new Efb())
+        {
+            var f = efb.Form;
+            foreach (object[] field in new[] {
+                new object[] { f.HHChainControl, "txtStation", 220 }, new object[] { f.HHChainDirectory, "dataGrid1", 236 },
+                new object[] { f.HHControlPointControl, "txtEasting", 107 }, new object[] { f.HHFCBCase1, "listBox1", 232 },
+                new object[] { f.HHFCBCase3, "textBox1", 192 } })
+            {
+                Control control = (Control)Efb.Field(field[0], (string)field[1]);
+                Assert.Equal(field[1] + " " + field[2], field[1] + " " + control.Width);
+            }
+            Control ok = (Control)Efb.Field(f.HHSearchControl, "btnOK");
+            Assert.True(ok.Bottom <= ((Control)Efb.Field(f.HHSearchControl, "txtMessageBar")).Top);
+        }
+    }
+
     [Fact]
     public void AboutShowsTheVersionAndExitAsksFirst()
     {

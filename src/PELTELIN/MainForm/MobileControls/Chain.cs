@@ -1626,7 +1626,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             // 
             // Chain
             // 
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
             this.Controls.Add(this.cboZone);
             this.Controls.Add(this.cboAttribute);
             this.Controls.Add(this.btnComments);

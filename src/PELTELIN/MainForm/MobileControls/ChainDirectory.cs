@@ -42,7 +42,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             // 
             // ChainDirectory
             // 
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
             this.Controls.Add(this.dataGrid1);
             this.Name = "ChainDirectory";
             this.Size = new System.Drawing.Size(238, 188);
@@ -109,6 +109,14 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 			App.MainForm.ShowMobileControl("Chain", false);
 			App.MainForm.ActivateCurrentMobileControl(true);
 			e.Handled = true;
+		}
+		// The grid takes Enter as a dialog key (next row), so no key press reaches Control_KeyPress;
+		// it is caught here first, as a command key.
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData) {
+			if (keyData == Keys.Enter) {
+				return MessageBar_KeyPress("\r");
+			}
+			return base.ProcessCmdKey(ref msg, keyData);
 		}
 		/// <summary>
 		/// Rebuilds the grid from a fresh query each call; any failure leaves the grid as it was,

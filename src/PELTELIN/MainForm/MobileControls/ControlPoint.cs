@@ -1374,7 +1374,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             //
             // ControlPoint
             //
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
             this.Controls.Add(this.txtReference);
             this.Controls.Add(this.label14);
             this.Controls.Add(this.txtFeature);

@@ -123,7 +123,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             // 
             // btnOK
             // 
-            this.btnOK.Location = new System.Drawing.Point(83, 150);
+            this.btnOK.Location = new System.Drawing.Point(150, 124);
             this.btnOK.Name = "btnOK";
             this.btnOK.Size = new System.Drawing.Size(72, 21);
             this.btnOK.TabIndex = 7;

@@ -58,7 +58,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls.FCB {
 			// 
 			// Case1
 			// 
-			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
 			this.Controls.Add(this.btnCancel);
 			this.Controls.Add(this.btnSelect);
 			this.Controls.Add(this.listBox1);

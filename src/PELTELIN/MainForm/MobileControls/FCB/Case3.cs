@@ -73,7 +73,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls.FCB
             this.label1.Size = new System.Drawing.Size(232, 20);
             this.label1.Text = "label1";
 
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
             this.Controls.Add(this.label1);
             this.Controls.Add(this.btnNext);
             this.Controls.Add(this.textBox1);
