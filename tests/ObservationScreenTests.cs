@@ -115,6 +115,29 @@ public class ObservationScreenTests
         }
     }
 
+    /// <summary>An axis test left unbalanced (D, D, R) does not carry its count into the axis
+    /// test of the next calibration.</summary>
+    [Fact]
+    public void AxisTestOfANewCalibrationStartsFromAFreshCount()
+    {
+        using (Efb efb = Calibrated("AA"))
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                efb.Type("txtHorizontal", "10 0 0");
+                efb.Type("txtVertical", i < 2 ? "90 0 10" : "269 59 56");
+                efb.Keys("0");
+            }
+            efb.Keys("\r20");
+            Assert.Equal("AxisTest", efb.Form.CurrentMobileControlName);
+            efb.Type("txtHorizontal", "10 0 0");
+            efb.Type("txtVertical", "90 0 10");
+            efb.Keys("0");
+            Assert.Equal(new[] { "MSG> Saved", "1", "D" }, new[] { efb.Bar(), efb.Text("txtNumber"), efb.Text("txtTelescopeFace") });
+            Assert.Equal(efb.App.ActiveCalibrationID, efb.Column(efb.App.Data.AxisTests, efb.Form.HHAxisTestControl.LoadedAxisTestID, "Calibration_ID"));
+        }
+    }
+
     [Fact]
     public void LevelTestAnswersPegTestOkOrTheReadingToSet()
     {
@@ -212,14 +235,34 @@ public class ObservationScreenTests
         }
     }
 
-    /// <summary>Saves a shot of the point on the HVD screen.</summary>
-    private static void Shoot(Efb efb, string horizontal)
+    /// <summary>Saves a shot of the point on the HVD screen; save false leaves it typed only.</summary>
+    private static void Shoot(Efb efb, string horizontal, string zenith = "90 0 0", string distance = "50", bool save = true)
     {
         efb.Type("txtHorizontal", horizontal);
-        efb.Type("txtZenith", "90 0 0");
-        efb.Type("txtDistance", "50");
+        efb.Type("txtZenith", zenith);
+        efb.Type("txtDistance", distance);
         efb.Type("txtTarget", "5");
-        efb.Keys("0");
+        if (save) efb.Keys("0");
+    }
+
+    /// <summary>A point shot in face D, then again (7) in face R: the repetition check compares
+    /// horizontal distances and heights reduced with the zenith that a reverse-face one stands
+    /// for, from slope (P1) and from horizontal distances (P2).</summary>
+    [Fact]
+    public void HvdRepetitionReducesAReverseFaceZenith()
+    {
+        using (Efb efb = OnHvdFromCP1())
+        {
+            efb.Type("txtPointName", "P");
+            foreach (string[] shot in new[] { new[] { "55.25", "55.26", "D0.01 Z0.00" }, new[] { "55.23 H", "55.23 H", "D0.00 Z0.00" } })
+            {
+                Shoot(efb, "10 0 0", "88 30 0", shot[0]);
+                efb.Keys("7");
+                Shoot(efb, "190 0 0", "271 30 0", shot[1], false);
+                Assert.Equal("MSG> H000  " + shot[2], efb.Bar());
+                efb.Keys("08");
+            }
+        }
     }
 
     [Fact]

@@ -41,7 +41,10 @@ namespace _Common.Survey.Methods
 
         private static double ZenithRadians(int zenith_deg, int zenith_min, double zenith_sec)
         {
-            return (zenith_deg + zenith_min / 60.0 + zenith_sec / 3600.0) * Math.PI / 180.0;
+            double zenith = zenith_deg + zenith_min / 60.0 + zenith_sec / 3600.0;
+            // A reverse-face zenith (over 180 degrees) stands for 360 - z.
+            if (zenith > 180.0) { zenith = 360.0 - zenith; }
+            return zenith * Math.PI / 180.0;
         }
 
         #endregion Angles

@@ -995,7 +995,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
         #endregion Axis Test Calculations - Calculate_Results ~ 200712.01 ~ Formulated, ~ 200803.01 ~ Modified.
 
         /// <summary>
-        /// Blanks every result label. CalculateAxisResults is what fills them.
+        /// Blanks every result label (CalculateAxisResults is what fills them) and starts the
+        /// count afresh from the active calibration's shots.
         /// </summary>
         internal void ClearTestResults() {
             lblTest.Text = "";
@@ -1013,6 +1014,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
 
             lblCorH.Text = "";
             lblCorV.Text = "";
+            UpdateObservationCounter();
         }
 
         /// <summary>
