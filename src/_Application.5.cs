@@ -893,10 +893,20 @@ namespace _Common.Survey
 		{
 			this.MainForm.ShowMobileControl("Switchboard", false);
 			PBar = this.MainForm.CurrentMobileControl.ShowProgressBar();
-			LandXML12 lxml = new LandXML12(this);
-			lxml.ReadLandXML12(filename, merge_into_existing);
-			this.MainForm.CurrentMobileControl.HideProgressBar();
-			PBar = null;
+			try
+			{
+				LandXML12 lxml = new LandXML12(this);
+				lxml.ReadLandXML12(filename, merge_into_existing);
+				this.MainForm.CurrentMobileControl.HideProgressBar();
+				PBar = null;
+			}
+			catch (Exception)
+			{
+				// The caller shows the message; the form is enabled again first.
+				MainForm.CurrentMobileControl.HideProgressBar();
+				PBar = null;
+				throw;
+			}
 		}
 
 

@@ -25,7 +25,23 @@ namespace _Common.Survey
       // current before the bar is requested.
       this.MainForm.ShowMobileControl("Switchboard", set_focus:false);
       this.PBar = this.MainForm.CurrentMobileControl.ShowProgressBar();
+      try
+      {
+        this.WriteLandXML(file_path);
+        this.MainForm.CurrentMobileControl.HideProgressBar();
+        this.PBar = null;
+      }
+      catch (Exception)
+      {
+        // The caller shows the message; the form is enabled again first.
+        this.MainForm.CurrentMobileControl.HideProgressBar();
+        this.PBar = null;
+        throw;
+      }
+    }
 
+    private void WriteLandXML(string file_path)
+    {
       LandXML12 LandXMLDoc = new LandXML12(this);
 
       /// This should be parsed from the original file, when providing
@@ -158,9 +174,6 @@ namespace _Common.Survey
       // Nothing is written to disk until every node is built, so an exception before this point
       // leaves no partial file.
       LandXMLDoc.Save(file_path);
-
-      this.MainForm.CurrentMobileControl.HideProgressBar();
-      this.PBar = null;
     }
 
 

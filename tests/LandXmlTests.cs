@@ -109,6 +109,31 @@ public class LandXmlTests
     }
 
     /// <summary>
+    /// A file that is not XML, or XML that is not LandXML, is refused with a message, and so is an
+    /// export that can't be written; the window works again after each.
+    /// </summary>
+    [Fact]
+    public void FilesThatCantBeReadOrWrittenAreToldAndLeaveTheWindowWorking()
+    {
+        string settings = Path.Combine(Efb.TempDir(), "settings.xml");
+        File.Copy(Path.Combine(Path.GetDirectoryName(typeof(Efb).Assembly.Location), "EFB_Settings.xml"), settings);
+        string folder = Path.Combine(Efb.TempDir(), "folder.xml");
+        Directory.CreateDirectory(folder);
+        using (Efb efb = ImportedSample(false))
+        {
+            efb.Answer(Efb.Sample("sample.obs")).Menu("MNU_OPEN_LANDXML");
+            Assert.True(efb.Form.Enabled);
+            efb.Answer(settings).Menu("MNU_OPEN_LANDXML");
+            Assert.True(efb.Form.Enabled);
+            efb.Answer(folder).Menu("MNU_SAVEAS_LANDXML");
+            Assert.True(efb.Form.Enabled);
+            Assert.Equal(3, efb.Messages.Count);
+            Assert.StartsWith("Data at the root level is invalid", efb.Messages[0]);
+            Assert.Equal("Not a LandXML file: the root element is EFBMetaData.", efb.Messages[1]);
+        }
+    }
+
+    /// <summary>
     /// Merging adds the file's calibration with its setup and the control points to the open
     /// project; values the project already holds (the CP1 comment, the control file's name) stay.
     /// </summary>

@@ -278,6 +278,10 @@ namespace _Common.Survey.Methods
     {
       this.Merge = merge_into_existing;
       this.LandXMLDoc.Load(filename);
+      if (this.LandXMLDoc.DocumentElement.LocalName != "LandXML")
+      {
+        throw new XmlException("Not a LandXML file: the root element is " + this.LandXMLDoc.DocumentElement.Name + ".");
+      }
       this.SetNamespace(this.LandXMLDoc.DocumentElement.NamespaceURI);
       XmlElement root = this.LandXMLDoc.DocumentElement;
 
