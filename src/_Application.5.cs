@@ -897,15 +897,12 @@ namespace _Common.Survey
 			{
 				LandXML12 lxml = new LandXML12(this);
 				lxml.ReadLandXML12(filename, merge_into_existing);
+			}
+			finally
+			{
+				// On failure too, so the form is enabled again before the caller shows the message.
 				this.MainForm.CurrentMobileControl.HideProgressBar();
 				PBar = null;
-			}
-			catch (Exception)
-			{
-				// The caller shows the message; the form is enabled again first.
-				MainForm.CurrentMobileControl.HideProgressBar();
-				PBar = null;
-				throw;
 			}
 		}
 

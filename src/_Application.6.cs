@@ -28,15 +28,12 @@ namespace _Common.Survey
       try
       {
         this.WriteLandXML(file_path);
-        this.MainForm.CurrentMobileControl.HideProgressBar();
-        this.PBar = null;
       }
-      catch (Exception)
+      finally
       {
-        // The caller shows the message; the form is enabled again first.
+        // On failure too, so the form is enabled again before the caller shows the message.
         this.MainForm.CurrentMobileControl.HideProgressBar();
         this.PBar = null;
-        throw;
       }
     }
 
