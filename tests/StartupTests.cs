@@ -45,10 +45,10 @@ public class StartupTests
         using (Efb efb = new Efb())
         {
             efb.Menu("MNU_HELP_ABOUT");
-            Assert.Equal("EFB.03.02.05 - build.2013.08.31.1700", efb.Messages[0]);
+            Assert.Equal("EFB Mobile\nEFB.03.02.05 - build.2013.08.31.1700", efb.Messages[0]);
 
             efb.Answer(DialogResult.No).Menu("MNU_FILE_EXIT");
-            Assert.Equal(new[] { "EFB.03.02.05 - build.2013.08.31.1700", "Are you sure you want to exit EFB?" }, efb.Messages);
+            Assert.Equal(new[] { "EFB Mobile\nEFB.03.02.05 - build.2013.08.31.1700", "Are you sure you want to exit EFB?" }, efb.Messages);
             Assert.True(efb.Form.Visible);
 
             efb.Answer(DialogResult.Yes).Menu("MNU_FILE_EXIT");

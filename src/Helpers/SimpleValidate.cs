@@ -48,10 +48,11 @@ namespace _Common.Survey.Helpers
 					XmlSchema schema = new XmlSchema();
 					
 					schema = XmlSchema.Read(schemaStream, new ValidationEventHandler(this.ValidationEventHandler));
+					schemaStream.Close();
 					
 					//Setup xml validation settings
 					XmlReaderSettings settings = new XmlReaderSettings();
-					settings.ValidationType = ValidationType.Auto;	//allow for a schema
+					settings.ValidationType = ValidationType.Schema;	//validate against the schema
 					settings.ValidationFlags |= XmlSchemaValidationFlags.ReportValidationWarnings;	//report warnings too
 					settings.Schemas.Add(schema);
 					settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(this.ValidationEventHandler);

@@ -218,10 +218,10 @@ namespace _Common.Survey.Helpers
                 chars = max_chars - file.Length - 1;
                 if (folder.Length > chars)
                 {
-                    // The search starts three characters back to leave room for "...". If no
-                    // backslash is found, modPath stays "", and the result is "\" plus the file
-                    // name, which can still exceed max_chars.
-                    for (i = chars - 3; i >= 0; i--)
+                    // The search starts four characters back to leave room for the backslash and
+                    // "...". If no backslash is found, modPath stays "", and the result is "\" plus
+                    // the file name, which can still exceed max_chars.
+                    for (i = chars - 4; i >= 0; i--)
                     {
                         if (folder.Substring(i, 1).ToString() == "\\")
                         {

@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Xml;
 
 using System.Windows.Forms;
@@ -132,11 +133,11 @@ namespace _Common.Survey.Helpers
 		internal static string GetComboBoxXml(XmlNode parentNode, string attrName, string nodeName)
 		{
 			string xml = "";
-			xml = "<ComboBox selected=\"" + parentNode.Attributes["selected"].Value + "\">";
+			xml = "<ComboBox selected=\"" + SecurityElement.Escape(parentNode.Attributes["selected"].Value) + "\">";
 			foreach (XmlNode node in parentNode) {
 				xml = xml + "<Item displaytext=\"";
-				xml += node[nodeName].InnerText + "\" value=\"";
-				xml += node.Attributes[attrName].InnerText + "\"/>";
+				xml += SecurityElement.Escape(node[nodeName].InnerText) + "\" value=\"";
+				xml += SecurityElement.Escape(node.Attributes[attrName].InnerText) + "\"/>";
 			}
 			xml = xml + "</ComboBox>";
 			return xml;

@@ -279,6 +279,7 @@ namespace _Common.Survey.MainForm
                 p.EnableRaisingEvents = false;
                 p.StartInfo.FileName = htm_file;
                 p.Start();
+                p.Dispose();
             }
             catch(Exception e)
             {

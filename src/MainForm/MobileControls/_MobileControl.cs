@@ -166,6 +166,8 @@ namespace _Common.Survey.MainForm.MobileControls
         {
             j.MainForm.Enabled = true;
             Controls.Remove(PBar);
+            if (PBar != null)
+                PBar.Dispose();
         }
 
 
@@ -778,8 +780,8 @@ namespace _Common.Survey.MainForm.MobileControls
             string filter = "1234567890ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 
             // If there is no dash, delim_pos is -1, so any position counts as the left side and is
-            // checked against the limits below.
-            if (pos > delim_pos) //right side of delimiter
+            // checked against the limits below; only the dash itself is let through.
+            if (delim_pos >= 0 ? pos > delim_pos : s == "-") //right side of delimiter
             {
                 return;
             }

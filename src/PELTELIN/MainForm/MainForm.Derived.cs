@@ -552,6 +552,7 @@ namespace _Common.Survey.PELTELIN.MainForm
                     {
                         message = "Unable to overwrite existing file: " + newpath + "\n\n" + ex.Message;
                         MessageBox.Show(message, "EFB");
+                        return;
                     }
                 }
 
@@ -1115,9 +1116,10 @@ namespace _Common.Survey.PELTELIN.MainForm
                     LoadInterfaceItem_Taping(id_tag, true);
                 }
             }
-            catch
+            catch (Exception e)
             {
                 SuspendEventHandling = false; 
+                MessageBox.Show(e.Message, "EFB");
                 LoadInterface(); 
                 return;
             }

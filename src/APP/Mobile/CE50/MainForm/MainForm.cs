@@ -118,7 +118,7 @@ namespace APP.Mobile.CE50.MainForm
 		/// </summary>
 		internal override void ShowAboutDialog()
 		{
-			string info = string.Format("{0}", App.EFB_Version_String, "EFB Mobile");
+			string info = string.Format("{1}\n{0}", App.EFB_Version_String, "EFB Mobile");
 			System.Windows.Forms.MessageBox.Show(info, "EFB");
 		}
 
