@@ -210,4 +210,17 @@ public class FormatMethodsTests
         Assert.Equal(new[] { 89, 30 }, new[] { deg, min });
         Assert.Equal(9.0, sec, 6);
     }
+
+    // A settings list copied out as combo box XML keeps texts with markup characters whole.
+    [Fact]
+    public void ComboBoxXml_escapes_its_texts()
+    {
+        XmlDocument settings = new XmlDocument();
+        settings.LoadXml("<List selected='A&amp;B'><Item v='&quot;1&quot;'><Name>x &lt; y</Name></Item></List>");
+        XmlDocument combo = new XmlDocument();
+        combo.LoadXml(_Common.Survey.Helpers.XmlHelper.GetComboBoxXml(settings.DocumentElement, "v", "Name"));
+        Assert.Equal("A&B", combo.DocumentElement.GetAttribute("selected"));
+        XmlElement item = (XmlElement)combo.DocumentElement.FirstChild;
+        Assert.Equal(new[] { "x < y", "\"1\"" }, new[] { item.GetAttribute("displaytext"), item.GetAttribute("value") });
+    }
 }
