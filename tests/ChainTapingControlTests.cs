@@ -269,6 +269,21 @@ public class ChainTapingControlTests
                 Assert.Equal(pair[1], efb.App.Data.ControlPointFiles.GetString(file, pair[0]));
             Assert.False(efb.App.Data.Read(file));
             efb.App.Data.CloseAndDispose(file);
+
+            // An empty control point file leaves no settings row: the first save inserts one and
+            // a second save on the same page updates it.
+            string empty = System.IO.Path.Combine(Efb.TempDir(), "EMPTY.ctl");
+            System.IO.File.WriteAllText(empty, "");
+            efb.Answer(empty).Menu("MNU_OPEN_CTL");
+            efb.Menu("MNU_CTL_SETTINGS");
+            efb.Keys("USNV0");
+            efb.Type("txtProjectName", "JOB 8");
+            efb.Keys("0");
+            file = efb.App.Data.ControlPointFiles.CreatePrimaryDataReader();
+            Assert.True(efb.App.Data.Read(file));
+            Assert.Equal("JOB 8", efb.App.Data.ControlPointFiles.GetString(file, "ProjectName"));
+            Assert.False(efb.App.Data.Read(file));
+            efb.App.Data.CloseAndDispose(file);
         }
     }
 

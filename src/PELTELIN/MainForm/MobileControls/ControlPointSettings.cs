@@ -281,14 +281,16 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
         /// </summary>
         internal void PageLoad(string ctl_file_id_string)
         {
+            SqlCeDataReader d = null;
             try
             {
                 LoadedControlPointFileID = "";
 				// The active file ID is reset first, so a failed read leaves no stale ID.
 				j.ActiveCTLFileID = "";
-				SqlCeDataReader d = j.Data.ControlPointFiles.CreatePrimaryDataReader();
+				d = j.Data.ControlPointFiles.CreatePrimaryDataReader();
                 if (j.Data.Read(d) == false)
                 {
+                    j.Data.CloseAndDispose(d);
                     ClearCurrentPage();
                     return;
                 }
@@ -307,6 +309,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             }
             catch (Exception e)
             {
+                j.Data.CloseAndDispose(d);
                 MessageBox.Show(e.Message);
             }
         }
@@ -318,9 +321,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             	// All four settings lists must be set before saving. The project name may be
             	// empty.
             	if(!IsPageSaveAllowed()) { return;	}
-            	SaveCurrentRecord();
-                // "Saved" is shown even when SaveCurrentRecord caught and reported an error.
-                SetMessageBarText("Saved");
+            	if (SaveCurrentRecord()) SetMessageBarText("Saved");
             }
             catch (Exception e)
             {
@@ -329,16 +330,19 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
         }
 
         /// <summary>
-        /// Updates the row for ActiveCTLFileID if one exists, otherwise inserts a new row.
+        /// Updates the row for ActiveCTLFileID if one exists, otherwise inserts a new row. Returns
+        /// true only when the row was written.
         /// </summary>
-        internal void SaveCurrentRecord()
+        internal Boolean SaveCurrentRecord()
         {
             string location = "Save Initialize";
+            Boolean saved = false;
+            SqlCeResultSet rs = null;
             try
             {
                 j.MainForm.PageLoading = true;
                 // A null result set ends the save with an error message and no write.
-                SqlCeResultSet rs = j.Data.ControlPointFiles.CreatePrimaryResultSet(j.ActiveCTLFileID);
+                rs = j.Data.ControlPointFiles.CreatePrimaryResultSet(j.ActiveCTLFileID);
                 if (rs != null)
                 {
 					if (rs.Read())
@@ -355,8 +359,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     else
                     {
                         location = "Create New Record";
-                        // The new result set replaces rs. It is the insert result set, not the
-                        // first one, that is disposed at cleanup.
+                        // The new result set replaces rs, so the first one is disposed here.
+                        j.Data.CloseAndDispose(rs);
                         rs = j.Data.ControlPointFiles.CreatePrimaryResultSet();
                         SqlCeUpdatableRecord rec = rs.CreateRecord();
                         location = "Set New Record Values";
@@ -367,22 +371,24 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 	                    j.Data.ControlPointFiles.SetString(rec, "NAD", this.cboNAD.Text);
 	                    location = "Commit New Record";
                         rs.Insert(rec, DbInsertOptions.PositionOnInsertedRow);
-                        // Only LoadedControlPointFileID takes the new ID. ActiveCTLFileID stays as
-                        // it was until the next PageLoad.
+                        // The new ID becomes the active file too, so the next save updates this row.
                         this.LoadedControlPointFileID = j.Data.ControlPointFiles.GetString(rs, "ID");
+                        j.ActiveCTLFileID = this.LoadedControlPointFileID;
                     }
                     location = "Cleanup";
                     j.Data.CloseAndDispose(rs);
+                    saved = true;
                 }
                 else
                 {
                     SetMessageBarText("ERROR Not Saved!");
                     j.MainForm.PageLoading = false;
-                    return;
+                    return false;
                 }
             }
             catch (Exception e)
             {
+                j.Data.CloseAndDispose(rs);
                 try
                 {
                     j.PollingLog_AddExceptionLog(e.StackTrace, e.Message, "ControlPointSettings", "SaveCurrentRecord", location);
@@ -397,6 +403,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 			// reloads the desktop item.
 			j.MainForm.PageLoading = false;
 			j.MainForm.ReloadDesktopInterfaceItem();
+			return saved;
         }
         
         /// <summary>
