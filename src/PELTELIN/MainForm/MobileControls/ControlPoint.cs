@@ -637,6 +637,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
         internal Boolean SaveCurrentRecord()
         {
             string ErrorPosition = "Save Initialize";
+            SqlCeResultSet Rs = null;
             try
             {
 				// Duplicate names in the same settings file are refused before anything is
@@ -648,7 +649,6 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 }
 
                 Boolean existing = false;
-                SqlCeResultSet Rs = null;
                 if (LoadedControlPointID == "" || LoadedControlPointID == "-1")
                 {
                     ErrorPosition = "Get New Control Point";
@@ -733,6 +733,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             }
             catch (Exception ex)
             {
+                App.Data.CloseAndDispose(Rs);
+                App.MainForm.PageLoading = false;
                 try
                 {
            	        App.PollingLog_AddExceptionLog(ex.StackTrace, ex.Message, "ControlPoint", "SaveCurrentRecord", ErrorPosition);
@@ -754,7 +756,11 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 		private bool DuplicatePointExists(string find_point_name, string ctlpoint_id_string)
 		{
 			SqlCeDataReader DR_CP = App.Data.ControlPoints.CreatePrimaryDataReader(ctlpoint_id_string);
-			if (App.Data.Read(DR_CP) == false) return false;
+			if (App.Data.Read(DR_CP) == false)
+			{
+				App.Data.CloseAndDispose(DR_CP);
+				return false;
+			}
 
 			SqlCeDataReader DR_PL = null;
 			int point_id = App.Data.ControlPoints.GetInt32(DR_CP, "Point_ID");
@@ -763,8 +769,9 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 
 			bool found = false;
 			int find_file_id = App.Data.ControlPoints.GetInt32(DR_CP, "CTLFile_ID");
-			// The reader is reused for every control point in the same file. The record's own
-			// point ID is skipped so it does not match itself.
+			// The reader is closed and reused for every control point in the same file. The
+			// record's own point ID is skipped so it does not match itself.
+			App.Data.CloseAndDispose(DR_CP);
 			DR_CP = App.Data.ControlPoints.CreateDataReader("IDX_CTLFile_ID", find_file_id);
 			if (DR_CP != null)
 			{
@@ -786,6 +793,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 								break;
 							}
 						}
+						else App.Data.CloseAndDispose(DR_PL);
 					}
 				}
 				App.Data.CloseAndDispose(DR_CP);
@@ -1082,6 +1090,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 			SqlCeDataReader DR_CPF = App.Data.ControlPointFiles.CreatePrimaryDataReader(LoadedControlPointFileID);
 			if (App.Data.Read(DR_CPF) == false)
 			{
+				App.Data.CloseAndDispose(DR_CPF);
 				SetMessageBarText("No Control Point Settings!");
 				return false;
 			}
