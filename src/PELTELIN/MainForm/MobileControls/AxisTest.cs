@@ -367,6 +367,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
                 LoadedAxisTestID = "";
                 SqlCeDataReader axistests_reader = App.Data.AxisTests.CreatePrimaryDataReader(axis_id_string);
                 if (App.Data.Read(axistests_reader) == false) {
+                    App.Data.CloseAndDispose(axistests_reader);
                     LoadedAxisTestID = "";
                     txtHorizontal.Text = "";
                     txtVertical.Text = "";

@@ -351,6 +351,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
           txtNotekeeper.Text = "";
           txtRodmen.Text = "";
           CalibrationComment = "";
+          App.Data.CloseAndDispose(reader);
           return;
         }
 
@@ -407,6 +408,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
       string segment_id = "";
       string calibration_id = "";
       SqlCeDataReader reader;
+      SqlCeResultSet rs = null;
 
       segment_id = App.ActiveSegmentID;
 
@@ -420,6 +422,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
       reader = App.Data.Segments.CreatePrimaryDataReader(segment_id);
       if(!App.Data.Read(reader))
       {
+        App.Data.CloseAndDispose(reader);
         SetMessageBarText("ERROR No Header!");
         return;
       }
@@ -451,7 +454,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 				{
 					rdmn3 = words[2];
 				}
-				SqlCeResultSet rs = App.Data.Calibrations.CreatePrimaryResultSet();
+				rs = App.Data.Calibrations.CreatePrimaryResultSet();
         SqlCeUpdatableRecord rec = rs.CreateRecord();
 
         s = "Set Values";
@@ -542,6 +545,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
       }
       catch(Exception e)
       {
+        App.Data.CloseAndDispose(rs);
+        App.MainForm.PageLoading = false;
         // Logging can itself throw, so it is guarded in order to show the original message or the
         // logging failure rather than lose both.
         try

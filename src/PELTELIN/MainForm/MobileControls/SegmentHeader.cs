@@ -229,6 +229,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     // With no segment row the form falls back to ENGLISH, the same default used
                     // when a stored row has no units.
                     this.cboUnits.Text = "ENGLISH"; //Same as default at the bottom on the else portion.
+                    this.App.Data.CloseAndDispose(dr_segment);
                     return;
                 }
                 else
@@ -264,14 +265,16 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             // gggg records the current step, so an exception log names the stage where the save
             // failed.
             string gggg = "Save Initialize";
+            SqlCeResultSet rs_segment = null;
             try
             {
-                SqlCeResultSet rs_segment = this.App.Data.Segments.CreatePrimaryResultSet(
+                rs_segment = this.App.Data.Segments.CreatePrimaryResultSet(
                     this.App.ActiveSegmentID);
                 // The save only updates the row for the active segment and never inserts one; if
                 // no row is found nothing is written.
                 if (this.App.Data.Read(rs_segment) == false)
                 {
+                    this.App.Data.CloseAndDispose(rs_segment);
                     this.SetMessageBarText("No record!");
                     return;
                 }
@@ -316,6 +319,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             }
             catch (System.Exception ex)
             {
+                this.App.Data.CloseAndDispose(rs_segment);
+                App.MainForm.PageLoading = false;
                 // Logging the exception can throw too, so it has its own handler to keep a failure
                 // there from escaping the save.
                 try
