@@ -150,6 +150,25 @@ public class ChainTapingControlTests
     }
 
     [Fact]
+    public void AChainNameLeftEmptyPutsBackTheLoadedChain()
+    {
+        using (Efb efb = Project("P1"))
+        {
+            efb.Keys("D8");
+            efb.Type("txtChainName", "CL");
+            efb.Type("txtPoint", "P");
+            efb.Type("txtList", "P1");
+            string loaded = efb.Form.HHChainControl.LoadedChainID;
+            efb.Type("txtChainName", "");
+            Assert.Equal("CL1", efb.Text("txtChainName"));
+            Assert.Equal("P1", efb.Text("txtList"));
+            Assert.Equal(loaded, efb.Form.HHChainControl.LoadedChainID);
+            efb.Keys("0");
+            Assert.Equal("MSG> Saved", efb.Bar());
+        }
+    }
+
+    [Fact]
     public void TapesAreSavedAsTapingSetupsThenModifiedShiftedIncrementedAndPaged()
     {
         using (Efb efb = Project("CP1", "CP2"))

@@ -145,11 +145,13 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 case "txtChainName":
                     EnteredNewChainName();
 
-                    // EnteredNewChainName empties SavedChainName, so the old name comes back only
-                    // if it returned before reaching that line.
+                    // EnteredNewChainName empties SavedChainName for a name entered, so the old name
+                    // comes back only when the box was left empty. It is then emptied here, so a
+                    // later empty name from PageIncrement or the defaults still clears the page.
                     if (this.SavedChainName != "")
                     {
                         this.txtChainName.Text = this.SavedChainName;
+                        this.SavedChainName = "";
                     }
                     break;
                 case "txtPoint":
@@ -1311,13 +1313,15 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 
         private void EnteredNewChainName()
         {
-            this.SavedChainName = "";
             string chain_name = this.txtChainName.Text.Trim().ToUpper();
+            // A name box left empty keeps SavedChainName, so LostFocus puts the loaded chain's
+            // name back. Only an empty name with nothing saved clears the page.
             if (chain_name == "")
             {
-                this.ClearCurrentPage();
+                if (this.SavedChainName == "") this.ClearCurrentPage();
                 return;
             }
+            this.SavedChainName = "";
             // A name ending in a digit means an existing chain is being recalled. A name with no
             // trailing digit is a prefix for a new chain.
             bool is_number = this.TextEndsInNumber(chain_name);
