@@ -664,14 +664,16 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 
         internal void PageLoad(string chain_id)
         {
+            SqlCeDataReader chainReader = null;
             try
             {
                 // The ID is cleared before the read, so a failed or thrown load never leaves the
                 // old ID pointing at the old record. ClearCurrentPage then sets it to "-1".
                 this.LoadedChainID = "";
-                SqlCeDataReader chainReader = this.App.Data.Chains.CreatePrimaryDataReader(chain_id);
+                chainReader = this.App.Data.Chains.CreatePrimaryDataReader(chain_id);
                 if (this.App.Data.Read(chainReader) == false)
                 {
+                    this.App.Data.CloseAndDispose(chainReader);
                     this.ClearCurrentPage();
                     return;
                 }
@@ -697,6 +699,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             }
             catch (Exception ex)
             {
+                this.SuspendEvents = false;
+                this.App.Data.CloseAndDispose(chainReader);
                 MessageBox.Show(ex.Message);
             }
         }
@@ -732,11 +736,11 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     return;
                 }
                 ErrorLoc = "Validation 4";
-                // A save needs the active segment header row to exist. The reader is not disposed
-                // on this early return.
+                // A save needs the active segment header row to exist.
                 SqlCeDataReader segmentReader = this.App.Data.Segments.CreatePrimaryDataReader(this_segmentID);
                 if (this.App.Data.Read(segmentReader) == false)
                 {
+                    this.App.Data.CloseAndDispose(segmentReader);
                     this.SetMessageBarText("ERROR No Header!");
                     return;
                 }
@@ -801,6 +805,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 
                 if (foundboo == false)
                 {
+                    this.App.Data.CloseAndDispose(chainSet);
+                    this.App.MainForm.PageLoading = false;
                     this.SetMessageBarText("ERROR Not Saved!");
                     return;
                 }
@@ -867,8 +873,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 this.App.Data.CloseAndDispose(chainSet);
 
                 ErrorLoc3 = "Add Chains Name";
-                // PageLoading is reset only on the success path. Early returns and exceptions
-                // leave it set as it was.
+                // PageLoading is reset here and on the not-found return above. An exception
+                // leaves it set as it was.
                 this.App.MainForm.PageLoading = false;
                 this.App.AddChainName(this.txtChainName.Text);
 
@@ -982,6 +988,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 SqlCeDataReader segmentReader = this.App.Data.Segments.CreatePrimaryDataReader(this.App.ActiveSegmentID);
                 if (this.App.Data.Read(segmentReader) == false)
                 {
+                    this.App.Data.CloseAndDispose(segmentReader);
                     this.SetMessageBarText("ERROR No Header!");
                     return;
                 }
@@ -1208,6 +1215,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     }
                     else
                     {
+                        this.App.Data.CloseAndDispose(FDReader);
                         //In the absence of a match, fill in the values from the XML
                         XmlNode FCNode = App.Settings_XML.SelectSingleNode("EFBMetaData/FeatureCodes");
 
