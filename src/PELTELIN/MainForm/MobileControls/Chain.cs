@@ -1189,7 +1189,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             try
             {
                 // The name is the prefix plus the next number. An empty result means it would be
-                // longer than eight characters, so no record is created.
+                // longer than eight characters or the names table could not be read, so no record
+                // is created.
                 string chain_name = this.GetNextChainName(chain_name_prefix);
                 if (chain_name == "")
                 {
@@ -1273,7 +1274,14 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 this.App.Data.CloseAndDispose(resultSet);
                 this.App.AddChainName(chain_name);
             }
-            catch { };
+            catch (Exception ex)
+            {
+                // A failed create clears the page and is reported, not announced as a new chain.
+                MessageBox.Show(ex.Message);
+                this.ClearCurrentPage();
+                this.App.MainForm.PageLoading = false;
+                return;
+            }
 
             this.PageLoad(new_chain_id);
 
@@ -1303,7 +1311,12 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 }
                 this.App.Data.CloseAndDispose(chainSet);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // Without the last number no free name is known, so none is offered.
+                MessageBox.Show(ex.Message);
+                return "";
+            }
 
 
             int this_number = last_number + 1;
@@ -1386,6 +1399,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 
         private bool DuplicateChainPrefixes(string chain_id)
         {
+            SqlCeDataReader chainReader = null;
             try
             {
                 string point_prefix;
@@ -1396,7 +1410,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 if (chain_id.Trim() == "") return true;
                 if (point_prefix.Trim() == "") return true;
 
-                SqlCeDataReader chainReader = this.App.Data.Chains.CreateDataReader("IDX_PointPrefix", new object[] { point_prefix });
+                chainReader = this.App.Data.Chains.CreateDataReader("IDX_PointPrefix", new object[] { point_prefix });
                 if (chainReader != null)
                 {
                     while (chainReader.Read())
@@ -1413,7 +1427,12 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     this.App.Data.CloseAndDispose(chainReader);
                 }
             }
-            catch { }
+            catch
+            {
+                // A failed lookup proves nothing, so SaveCurrentRecord reports it and saves nothing.
+                this.App.Data.CloseAndDispose(chainReader);
+                throw;
+            }
 
             return true;
         }
