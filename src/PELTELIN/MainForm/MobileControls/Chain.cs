@@ -145,11 +145,13 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 case "txtChainName":
                     EnteredNewChainName();
 
-                    // EnteredNewChainName empties SavedChainName, so the old name comes back only
-                    // if it returned before reaching that line.
+                    // EnteredNewChainName empties SavedChainName for a name entered, so the old name
+                    // comes back only when the box was left empty. It is then emptied here, so a
+                    // later empty name from PageIncrement or the defaults still clears the page.
                     if (this.SavedChainName != "")
                     {
                         this.txtChainName.Text = this.SavedChainName;
+                        this.SavedChainName = "";
                     }
                     break;
                 case "txtPoint":
@@ -662,14 +664,16 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 
         internal void PageLoad(string chain_id)
         {
+            SqlCeDataReader chainReader = null;
             try
             {
                 // The ID is cleared before the read, so a failed or thrown load never leaves the
                 // old ID pointing at the old record. ClearCurrentPage then sets it to "-1".
                 this.LoadedChainID = "";
-                SqlCeDataReader chainReader = this.App.Data.Chains.CreatePrimaryDataReader(chain_id);
+                chainReader = this.App.Data.Chains.CreatePrimaryDataReader(chain_id);
                 if (this.App.Data.Read(chainReader) == false)
                 {
+                    this.App.Data.CloseAndDispose(chainReader);
                     this.ClearCurrentPage();
                     return;
                 }
@@ -695,6 +699,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             }
             catch (Exception ex)
             {
+                this.SuspendEvents = false;
+                this.App.Data.CloseAndDispose(chainReader);
                 MessageBox.Show(ex.Message);
             }
         }
@@ -730,11 +736,11 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     return;
                 }
                 ErrorLoc = "Validation 4";
-                // A save needs the active segment header row to exist. The reader is not disposed
-                // on this early return.
+                // A save needs the active segment header row to exist.
                 SqlCeDataReader segmentReader = this.App.Data.Segments.CreatePrimaryDataReader(this_segmentID);
                 if (this.App.Data.Read(segmentReader) == false)
                 {
+                    this.App.Data.CloseAndDispose(segmentReader);
                     this.SetMessageBarText("ERROR No Header!");
                     return;
                 }
@@ -799,6 +805,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 
                 if (foundboo == false)
                 {
+                    this.App.Data.CloseAndDispose(chainSet);
+                    this.App.MainForm.PageLoading = false;
                     this.SetMessageBarText("ERROR Not Saved!");
                     return;
                 }
@@ -865,8 +873,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 this.App.Data.CloseAndDispose(chainSet);
 
                 ErrorLoc3 = "Add Chains Name";
-                // PageLoading is reset only on the success path. Early returns and exceptions
-                // leave it set as it was.
+                // PageLoading is reset here and on the not-found return above. An exception
+                // leaves it set as it was.
                 this.App.MainForm.PageLoading = false;
                 this.App.AddChainName(this.txtChainName.Text);
 
@@ -980,6 +988,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 SqlCeDataReader segmentReader = this.App.Data.Segments.CreatePrimaryDataReader(this.App.ActiveSegmentID);
                 if (this.App.Data.Read(segmentReader) == false)
                 {
+                    this.App.Data.CloseAndDispose(segmentReader);
                     this.SetMessageBarText("ERROR No Header!");
                     return;
                 }
@@ -1180,7 +1189,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             try
             {
                 // The name is the prefix plus the next number. An empty result means it would be
-                // longer than eight characters, so no record is created.
+                // longer than eight characters or the names table could not be read, so no record
+                // is created.
                 string chain_name = this.GetNextChainName(chain_name_prefix);
                 if (chain_name == "")
                 {
@@ -1206,6 +1216,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     }
                     else
                     {
+                        this.App.Data.CloseAndDispose(FDReader);
                         //In the absence of a match, fill in the values from the XML
                         XmlNode FCNode = App.Settings_XML.SelectSingleNode("EFBMetaData/FeatureCodes");
 
@@ -1263,7 +1274,14 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 this.App.Data.CloseAndDispose(resultSet);
                 this.App.AddChainName(chain_name);
             }
-            catch { };
+            catch (Exception ex)
+            {
+                // A failed create clears the page and is reported, not announced as a new chain.
+                MessageBox.Show(ex.Message);
+                this.ClearCurrentPage();
+                this.App.MainForm.PageLoading = false;
+                return;
+            }
 
             this.PageLoad(new_chain_id);
 
@@ -1293,7 +1311,12 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 }
                 this.App.Data.CloseAndDispose(chainSet);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // Without the last number no free name is known, so none is offered.
+                MessageBox.Show(ex.Message);
+                return "";
+            }
 
 
             int this_number = last_number + 1;
@@ -1311,13 +1334,15 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 
         private void EnteredNewChainName()
         {
-            this.SavedChainName = "";
             string chain_name = this.txtChainName.Text.Trim().ToUpper();
+            // A name box left empty keeps SavedChainName, so LostFocus puts the loaded chain's
+            // name back. Only an empty name with nothing saved clears the page.
             if (chain_name == "")
             {
-                this.ClearCurrentPage();
+                if (this.SavedChainName == "") this.ClearCurrentPage();
                 return;
             }
+            this.SavedChainName = "";
             // A name ending in a digit means an existing chain is being recalled. A name with no
             // trailing digit is a prefix for a new chain.
             bool is_number = this.TextEndsInNumber(chain_name);
@@ -1374,6 +1399,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
 
         private bool DuplicateChainPrefixes(string chain_id)
         {
+            SqlCeDataReader chainReader = null;
             try
             {
                 string point_prefix;
@@ -1384,7 +1410,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 if (chain_id.Trim() == "") return true;
                 if (point_prefix.Trim() == "") return true;
 
-                SqlCeDataReader chainReader = this.App.Data.Chains.CreateDataReader("IDX_PointPrefix", new object[] { point_prefix });
+                chainReader = this.App.Data.Chains.CreateDataReader("IDX_PointPrefix", new object[] { point_prefix });
                 if (chainReader != null)
                 {
                     while (chainReader.Read())
@@ -1401,7 +1427,12 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     this.App.Data.CloseAndDispose(chainReader);
                 }
             }
-            catch { }
+            catch
+            {
+                // A failed lookup proves nothing, so SaveCurrentRecord reports it and saves nothing.
+                this.App.Data.CloseAndDispose(chainReader);
+                throw;
+            }
 
             return true;
         }
