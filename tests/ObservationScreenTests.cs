@@ -197,6 +197,28 @@ public class ObservationScreenTests
             efb.Type("txtInstrument", "4");
             efb.Keys("7");
             Assert.Equal(new[] { "", "MSG> Reuse Setup" }, new[] { efb.Text("txtInstrument"), efb.Bar() });
+            efb.Keys("8");
+            Assert.Equal(new[] { "CP2", "MSG> Next Setup Name" }, new[] { efb.Text("txtPointName"), efb.Bar() });
+        }
+    }
+
+    /// <summary>A modify answered No leaves the next save a plain one: no second prompt, the
+    /// record is not flagged and a new setup is saved.</summary>
+    [Fact]
+    public void SetupSaveAfterAModifyAnsweredNoIsNoModify()
+    {
+        using (Efb efb = Calibrated(""))
+        {
+            efb.Keys("\r4");
+            efb.Type("txtPointName", "CP");
+            efb.Type("txtInstrument", "5");
+            efb.Keys("0");
+            string first = efb.App.ActiveSetupID;
+            efb.Answer(DialogResult.No).Keys("6");
+            efb.Keys("0");
+            Assert.Equal(new[] { "Do you want to modify this record?" }, efb.Messages);
+            Assert.Equal("False", efb.Column(efb.App.Data.Setups, first, "Modified"));
+            Assert.NotEqual(first, efb.App.ActiveSetupID);
         }
     }
 
@@ -279,6 +301,9 @@ public class ObservationScreenTests
             Assert.Equal(new[] { "P2", "MSG> Next Point Name" }, new[] { efb.Text("txtPointName"), efb.Bar() });
             Shoot(efb, "20 0 0");
             string p2 = efb.App.ActiveReadingID;
+            efb.Answer(DialogResult.No).Keys("6");
+            efb.Keys("0");
+            Assert.Equal("MSG> Already Recorded", efb.Bar());
 
             efb.Type("txtTarget", "6");
             efb.Answer(DialogResult.Yes).Keys("6");

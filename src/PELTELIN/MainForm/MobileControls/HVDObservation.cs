@@ -1577,6 +1577,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
 
             this.SaveInitiatedByPageModify = true;
             this.PageSave();
+            this.SaveInitiatedByPageModify = false;
 
             App.MainForm.LoadInterface();
             App.MainForm.LoadInterfaceItem("Observation:ObservationID=" + LoadedObservationID + ",ReadingID=" + LoadedReadingID);

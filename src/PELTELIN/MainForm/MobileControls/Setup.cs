@@ -675,6 +675,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 {
                     // No stored row: every field is blanked and no ID is kept, so Modify stays
                     // off.
+                    App.Data.CloseAndDispose(Reader);
+                    PageModifyEnabled = false;
                     LastPointName = "";
                     txtPointName.Text = "";
                     cboGeometry.SelectedIndex = -1;
@@ -715,7 +717,6 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     txtInstrument.Text = App.FormatMethods.DisplayDistanceAndType(App.Data.Setups.GetString(Reader, "InstrumentHeight"), 3);
 
                     App.Data.CloseAndDispose(Reader);
-                    // Both readers are closed only on the found-record path.
                     App.Data.CloseAndDispose(PointReader);
                 }
             }
@@ -774,8 +775,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 if (SaveInitiatedByPageModify)
                 {
                     DialogResult ModifyPrompt = MessageBox.Show("Do you want to modify this record?", "Modify?", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-                    // Anything but Yes abandons the save while SaveInitiatedByPageModify is still
-                    // true; the next plain PageSave would then run as a modify.
+                    // Anything but Yes abandons the save; PageModify then clears
+                    // SaveInitiatedByPageModify, so the next plain PageSave is no modify.
                     if (ModifyPrompt != DialogResult.Yes) { return; }
 
                     log_string1 = "Flag Modified Record";
@@ -923,6 +924,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             if (LoadedSetupIsModified) { System.Windows.Forms.MessageBox.Show("Setup is already modified!"); return; }
             SaveInitiatedByPageModify = true;
             PageSave();
+            SaveInitiatedByPageModify = false;
             SetMessageBarFocus();
         }
 
@@ -939,9 +941,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
         {
             string point_name = App.IncrementPointValue(txtPointName.Text);
             if (point_name == "") { SetMessageBarText("Invalid Point!"); return; }
-            // The name is written only on a page loaded from a saved record; the return above
-            // still blocks an invalid increment.
-            if (PageModifyEnabled) { txtPointName.Text = point_name; }
+            // The return above blocks an invalid increment.
+            txtPointName.Text = point_name;
             txtReference.Text = "";
             txtInstrument.Text = "";
 
