@@ -405,6 +405,12 @@ public class ObservationScreenTests
             efb.Type("txtInstrument", "5");
             efb.Keys("0");
             Assert.Equal("TREE-OAK D12", efb.Column(efb.App.Data.PointList, efb.App.ActivePointListID, "FeatureCode"));
+
+            efb.Menu("MNU_FILE_CEFBMODE");
+            efb.Type("txtFeature", "TREE-");
+            efb.Menu("MNU_FILE_CEFBMODE");
+            efb.Keys("-");
+            Assert.Equal("FCBCase1", efb.Form.CurrentMobileControlName);
         }
     }
 

@@ -58,9 +58,10 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls.FCB {
 				if (mobile_control.Dash == false) {	
 					App.MainForm.HHFCBStart.Display(this);
 				} else {
-					// Find returns a default struct when nothing matches, so Parameters is then
-					// null and ParseParameters fails inside its try.
-					CurrentFeature = feature_codes.Find(delegate(FeatureCode fc) { return fc.Name == txtFeature.Text || fc.Alias == txtFeature.Text; });
+					// Matched as FeatureCodeExists matches before the dash opens the builder: dashes
+					// removed, trimmed, case ignored.
+					string typed = txtFeature.Text.Replace("-", "").Trim().ToLower();
+					CurrentFeature = feature_codes.Find(delegate(FeatureCode fc) { return fc.Name.ToLower() == typed || fc.Alias.ToLower() == typed; });
 					ParseParameters();
 				}
 			}
