@@ -269,7 +269,8 @@ public class ObservationScreenTests
 
     /// <summary>A point shot in face D, then again (7) in face R: the repetition check compares
     /// horizontal distances and heights reduced with the zenith that a reverse-face one stands
-    /// for, from slope (P1) and from horizontal distances (P2).</summary>
+    /// for, from slope (P1) and from horizontal distances (P2); a repeat with a 1 longer rod
+    /// on a point 1 higher shows no height difference (P3).</summary>
     [Fact]
     public void HvdRepetitionReducesAReverseFaceZenith()
     {
@@ -284,6 +285,11 @@ public class ObservationScreenTests
                 Assert.Equal("MSG> H000  " + shot[2], efb.Bar());
                 efb.Keys("08");
             }
+            Shoot(efb, "10 0 0");
+            efb.Keys("7");
+            Shoot(efb, "10 0 0", "88 51 15", "50 H", false);
+            efb.Type("txtTarget", "6");
+            Assert.Equal("MSG> H000  D0.00 Z0.00", efb.Bar());
         }
     }
 

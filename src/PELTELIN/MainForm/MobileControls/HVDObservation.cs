@@ -1489,6 +1489,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
             }
             string msg = "Do you want to delete this record?";
             if (MessageBox.Show(msg, "Delete?", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes) {
+                App.Data.CloseAndDispose(reading_result);
                 return;
             }
             this.App.DeletePointListValue(this.txtPointName.Text);
@@ -1887,8 +1888,9 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
         }
 
         /// <summary>
-        /// After confirmation, moves to the next position set if the current one already has
-        /// readings under the active setup. Otherwise it steps back, never below 1.
+        /// After confirmation, moves to the next position set, never above the spinner's 9, if the
+        /// current one already has readings under the active setup. Otherwise it steps back, never
+        /// below 1.
         /// </summary>
         private void PagePositionSet() {
             string msg = "Do you want to Increment Position Set?";
@@ -1925,7 +1927,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
                 } else {
                     this.App.Position_Set = 1;
                 }
-            } else {
+            } else if (this.App.Position_Set < this.updnPosition.Maximum) {
                 this.App.Position_Set++;
             }
             this.updnPosition.Value = this.App.Position_Set;
@@ -2061,9 +2063,10 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
                             v = this.App.ConversionMethods.Calc_VertDistance(iv, lv, sv, d);
                         }
                         double meas_ht = App.Data.ObservationReadings.GetDouble(reading_result, "TargetHeight");
-                        // The elevation term adds instrument height and target height. Current
-                        // shots are reduced the same way further down, so the two stay comparable.
-                        v = v + measured_setup_ht + meas_ht;
+                        // The elevation term adds instrument height and subtracts target height.
+                        // Current shots are reduced the same way further down, so the two stay
+                        // comparable.
+                        v = v + measured_setup_ht - meas_ht;
                         mean_vert += v;
                         num_reads++;
                         success = true;
@@ -2132,7 +2135,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls {
 
             double t = 0;
             this.App.FormatMethods.DoubleTryParse(this.txtTarget.Text, out t);
-            cur_vert_dist = cur_vert_dist + measured_setup_ht + t;
+            cur_vert_dist = cur_vert_dist + measured_setup_ht - t;
 
             // Repetition test: the stored readings are averaged in arc-seconds and compared with
             // the current shot. Differences that wrap past 0/360 are folded back, so 359°59'50"
