@@ -156,20 +156,20 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
         /// </summary>
         internal void PageLoad(string remark_id_string)
         {
+            SqlCeDataReader d = null;
             try
             {
                 // Reset first so that a failed read never leaves the previous remark's ID in
                 // place.
                 LoadedRemarkID = "";
-                SqlCeDataReader d = App.Data.Remarks.CreatePrimaryDataReader(remark_id_string);
+                d = App.Data.Remarks.CreatePrimaryDataReader(remark_id_string);
                 if (!App.Data.Read(d))
                 {
                     LoadedRemarkID = "";
                     // clear form
                     txtTimeStamp.Text = "";
                     txtRemarks.Text = "";
-                    // The reader is only passed to CloseAndDispose on the found path, and on an
-                    // exception it is not passed there at all.
+                    App.Data.CloseAndDispose(d);
                     return;
                 }
                 LoadedRemarkID = remark_id_string;
@@ -179,6 +179,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             }
             catch (Exception e)
             {
+                App.Data.CloseAndDispose(d);
                 MessageBox.Show(e.Message);
             }
         }
@@ -192,6 +193,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             // location records the step reached, so the exception log shows where a failure
             // happened.
             string location = "Save Initialize";
+            SqlCeResultSet rs = null;
             try
             {
                 // A remark needs both a referenced table and a referenced ID. An empty ID or -1
@@ -207,7 +209,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                     return;
                 }
 
-                // PageLoading is set for the whole insert. On an exception it is not reset here.
+                // PageLoading is set for the whole insert; the catch resets it on an exception.
                 App.MainForm.PageLoading = true;
 
                 // The time stamp comes from the device clock in the current culture's format. The
@@ -215,7 +217,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 string timestamp = System.DateTime.Now.ToString();
 
                 location = "Create Record";
-                SqlCeResultSet rs = App.Data.Remarks.CreatePrimaryResultSet();
+                rs = App.Data.Remarks.CreatePrimaryResultSet();
                 SqlCeUpdatableRecord rec = rs.CreateRecord();
                 location = "Set Values";
                 App.Data.Remarks.SetBoolean(rec, "OD99", false);
@@ -241,7 +243,6 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 this.LoadedRemarkID = App.Data.Remarks.GetString(rs, "ID");
                 App.ActiveRemarkID = LoadedRemarkID;
                 location = "Cleanup";
-                // The result set is only disposed on the success path.
                 App.Data.CloseAndDispose(rs);
 
                 // If the referenced table matches none of the branches below, new_rem stays empty
@@ -287,6 +288,8 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
             }
             catch (Exception e)
             {
+                App.MainForm.PageLoading = false;
+                App.Data.CloseAndDispose(rs);
                 // The logging call can itself throw, so it has its own guard to keep the original
                 // failure reported.
                 try

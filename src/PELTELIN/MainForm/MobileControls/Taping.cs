@@ -804,6 +804,7 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 string Occ_PointID = "";
                 PointReader = App.Data.PointList.CreateDataReader("IDX_PointName", txtOccupied.Text);
                 if (App.Data.Read(PointReader)) { Occ_PointID = App.Data.PointList.GetString(PointReader, "ID"); }
+                App.Data.CloseAndDispose(PointReader);
                 tmpLogMsg = "Get Backsight Point ID";
                 string Bksht_PointID = "";
                 PointReader = App.Data.PointList.CreateDataReader("IDX_PointName", txtBacksight.Text);
@@ -1044,9 +1045,9 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                                 App.Data.ObservationReadings.SetDouble(ObsReadingRS, "Distance", txtDistance.Text);
                                 tmpLogMsg = "Commit Update Foresight Reading Record";
                                 ObsReadingRS.Update();
-                                tmpLogMsg = "Cleanup Update Foresight Reading";
-                                App.Data.CloseAndDispose(ObsReadingRS);
                             }
+                            tmpLogMsg = "Cleanup Update Foresight Reading";
+                            App.Data.CloseAndDispose(ObsReadingRS);
                         }
                         #endregion
                         tmpLogMsg = "Cleanup Update Observations";
@@ -1068,13 +1069,13 @@ namespace _Common.Survey.PELTELIN.MainForm.MobileControls
                 #endregion
 
                 SetMessageBarText("Saved");
-                // PageLoading is reset only on success; if an exception is thrown after it was
-                // set, it stays true.
+                // PageLoading is reset here on success and in the catch on an exception.
                 App.MainForm.PageLoading = false;
                 return true;
             }
             catch (Exception e)
             {
+                App.MainForm.PageLoading = false;
                 // This nested try keeps a failure in logging or in the message box from escaping
                 // the save; the caller still gets false.
                 try
