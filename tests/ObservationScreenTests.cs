@@ -197,6 +197,28 @@ public class ObservationScreenTests
             efb.Type("txtInstrument", "4");
             efb.Keys("7");
             Assert.Equal(new[] { "", "MSG> Reuse Setup" }, new[] { efb.Text("txtInstrument"), efb.Bar() });
+            efb.Keys("8");
+            Assert.Equal(new[] { "CP2", "MSG> Next Setup Name" }, new[] { efb.Text("txtPointName"), efb.Bar() });
+        }
+    }
+
+    /// <summary>A modify answered No leaves the next save a plain one: no second prompt, the
+    /// record is not flagged and a new setup is saved.</summary>
+    [Fact]
+    public void SetupSaveAfterAModifyAnsweredNoIsNoModify()
+    {
+        using (Efb efb = Calibrated(""))
+        {
+            efb.Keys("\r4");
+            efb.Type("txtPointName", "CP");
+            efb.Type("txtInstrument", "5");
+            efb.Keys("0");
+            string first = efb.App.ActiveSetupID;
+            efb.Answer(DialogResult.No).Keys("6");
+            efb.Keys("0");
+            Assert.Equal(new[] { "Do you want to modify this record?" }, efb.Messages);
+            Assert.Equal("False", efb.Column(efb.App.Data.Setups, first, "Modified"));
+            Assert.NotEqual(first, efb.App.ActiveSetupID);
         }
     }
 
@@ -247,7 +269,8 @@ public class ObservationScreenTests
 
     /// <summary>A point shot in face D, then again (7) in face R: the repetition check compares
     /// horizontal distances and heights reduced with the zenith that a reverse-face one stands
-    /// for, from slope (P1) and from horizontal distances (P2).</summary>
+    /// for, from slope (P1) and from horizontal distances (P2); a repeat with a 1 longer rod
+    /// on a point 1 higher shows no height difference (P3).</summary>
     [Fact]
     public void HvdRepetitionReducesAReverseFaceZenith()
     {
@@ -262,6 +285,11 @@ public class ObservationScreenTests
                 Assert.Equal("MSG> H000  " + shot[2], efb.Bar());
                 efb.Keys("08");
             }
+            Shoot(efb, "10 0 0");
+            efb.Keys("7");
+            Shoot(efb, "10 0 0", "88 51 15", "50 H", false);
+            efb.Type("txtTarget", "6");
+            Assert.Equal("MSG> H000  D0.00 Z0.00", efb.Bar());
         }
     }
 
@@ -279,6 +307,9 @@ public class ObservationScreenTests
             Assert.Equal(new[] { "P2", "MSG> Next Point Name" }, new[] { efb.Text("txtPointName"), efb.Bar() });
             Shoot(efb, "20 0 0");
             string p2 = efb.App.ActiveReadingID;
+            efb.Answer(DialogResult.No).Keys("6");
+            efb.Keys("0");
+            Assert.Equal("MSG> Already Recorded", efb.Bar());
 
             efb.Type("txtTarget", "6");
             efb.Answer(DialogResult.Yes).Keys("6");
@@ -380,6 +411,12 @@ public class ObservationScreenTests
             efb.Type("txtInstrument", "5");
             efb.Keys("0");
             Assert.Equal("TREE-OAK D12", efb.Column(efb.App.Data.PointList, efb.App.ActivePointListID, "FeatureCode"));
+
+            efb.Menu("MNU_FILE_CEFBMODE");
+            efb.Type("txtFeature", "TREE-");
+            efb.Menu("MNU_FILE_CEFBMODE");
+            efb.Keys("-");
+            Assert.Equal("FCBCase1", efb.Form.CurrentMobileControlName);
         }
     }
 
