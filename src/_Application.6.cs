@@ -797,8 +797,8 @@ namespace _Common.Survey
 
             /// 'Coord' could manifest as 'Grid', 'Local', or 'Geographic' types
             /// 'Datum' is the 'ellipsoid name'
-            if (nad == "NAD27") sysunit = "GRS80";
-            else sysunit = "WGS84";
+            if (nad == "NAD27") sysunit = "Clarke 1866";
+            else sysunit = "GRS80";
 
             LandXMLDoc.CreateCTLNodes(
               point_name,

@@ -70,6 +70,8 @@ public class LandXmlTests
         Assert.Equal(1, Nodes(doc, "/lx:LandXML/lx:PlanFeatures/lx:PlanFeature[@name='CL1']").Count);
         Assert.Equal(new[] { "CP1", "CP2", "BM1" },
             Nodes(doc, "/lx:LandXML/lx:CgPoints/lx:CgPoint/@name").Cast<XmlNode>().Select(a => a.Value));
+        // The sample's control points are on NAD83, whose ellipsoid is GRS80.
+        Assert.Equal("GRS80", ((XmlElement)Nodes(doc, "/lx:LandXML/lx:CoordinateSystem[@horizontalDatum='NAD83']")[0]).GetAttribute("ellipsoidName"));
     }
 
     /// <summary>
