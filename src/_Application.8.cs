@@ -299,6 +299,7 @@ namespace _Common.Survey {
 
             System.Data.SqlServerCe.SqlCeDataReader segment_data_reader = this.Data.Segments.CreatePrimaryDataReader();
             if (!this.Data.Read(segment_data_reader)) {
+                this.Data.CloseAndDispose(segment_data_reader);
                 return;
             }
             this.ActiveSegmentID = this.Data.Segments.GetString(segment_data_reader, "ID");
@@ -312,6 +313,7 @@ namespace _Common.Survey {
             } else {
                 this.Project_Units = unit_type;
             }
+            this.Data.CloseAndDispose(segment_data_reader);
 
             // Remarks are linked by the owner's TableID joined with the owner's ID. Remarks with
             // OD99 set are left out.
@@ -324,6 +326,7 @@ namespace _Common.Survey {
                     this.OBSPages.Add(remark_id_tag);
                 }
             }
+            this.Data.CloseAndDispose(data_reader);
 
             index = "IDX_Segment_ID";
             columnData = this.ActiveSegmentID;
@@ -339,6 +342,7 @@ namespace _Common.Survey {
                     while (this.Data.Read(taping_setup_data_reader)) {
                         this.TapingPages.Add("Taping:SetupID=" + this.Data.Setups.GetString(taping_setup_data_reader, "ID"));
                     }
+                    this.Data.CloseAndDispose(taping_setup_data_reader);
 
                 } else {
                     this.OBSPages.Add(calibration_id_tag);
@@ -352,6 +356,7 @@ namespace _Common.Survey {
                             this.OBSPages.Add(remark_id_tag);
                         }
                     }
+                    this.Data.CloseAndDispose(data_reader);
 
                     index = "IDX_Calibration_ID";
                     columnData = calibration_id;
@@ -378,6 +383,7 @@ namespace _Common.Survey {
                                     this.OBSPages.Add(remark_id_tag);
                                 }
                             }
+                            this.Data.CloseAndDispose(data_reader);
 
                             index = "IDX_Setup_ID";
                             columnData = setup_id;
@@ -413,13 +419,18 @@ namespace _Common.Survey {
                                                 this.OBSPages.Add(remark_id_tag);
                                             }
                                         }
+                                        this.Data.CloseAndDispose(data_reader);
                                     }
                                 }
+                                this.Data.CloseAndDispose(reading_data_reader);
                             }
+                            this.Data.CloseAndDispose(observation_data_reader);
                         }
                     }
+                    this.Data.CloseAndDispose(setup_data_reader);
                 }
             }
+            this.Data.CloseAndDispose(calibration_data_reader);
         }
 
         /// <summary>
@@ -559,15 +570,17 @@ namespace _Common.Survey {
                             return false;
                         }
 
-                        // Data readers that reach a return before CloseAndDispose are left open.
                         data_reader = this.Data.Setups.CreatePrimaryDataReader(setup_id);
                         if (!this.Data.Read(data_reader)) {
+                            this.Data.CloseAndDispose(data_reader);
                             return false;
                         }
                         point_id = this.Data.Setups.GetInt32(data_reader, "Point_ID");
+                        this.Data.CloseAndDispose(data_reader);
 
                         data_reader = this.Data.PointList.CreatePrimaryDataReader(point_id);
                         if (!this.Data.Read(data_reader)) {
+                            this.Data.CloseAndDispose(data_reader);
                             return false;
                         }
                         point_ref = this.Data.PointList.GetString(data_reader, "PointRefName");
@@ -584,12 +597,15 @@ namespace _Common.Survey {
 
                         data_reader = this.Data.Observations.CreatePrimaryDataReader(observation_id);
                         if (!this.Data.Read(data_reader)) {
+                            this.Data.CloseAndDispose(data_reader);
                             return false;
                         }
                         point_id = this.Data.Observations.GetInt32(data_reader, "Point_ID");
+                        this.Data.CloseAndDispose(data_reader);
 
                         data_reader = this.Data.PointList.CreatePrimaryDataReader(point_id);
                         if (!this.Data.Read(data_reader)) {
+                            this.Data.CloseAndDispose(data_reader);
                             return false;
                         }
                         point_ref = this.Data.PointList.GetString(data_reader, "PointRefName");
