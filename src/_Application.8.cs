@@ -713,7 +713,7 @@ namespace _Common.Survey {
                     my_max = int.Parse(temp[1]);
                     my_min = int.Parse(suffix);
                     if (my_min < my_max) {
-                        continue;
+                        return;
                     }
                 } catch {
                     continue;

@@ -289,6 +289,9 @@ public class ObservationScreenTests
             efb.Answer(DialogResult.Yes).Keys("3");
             Assert.Equal("True", efb.Column(efb.App.Data.ObservationReadings, modified, "Deleted"));
             Assert.DoesNotContain(efb.App.OBSPages, p => p.EndsWith("ReadingID=" + modified));
+            // P1 shot again after P2 leaves P2 the only roll entry of prefix P.
+            efb.Type("txtPointName", "P1");
+            Shoot(efb, "30 0 0");
 
             efb.Keys("4");
             Assert.Equal(new[] { "P2", "" }, new[] { efb.Text("txtPointName"), efb.Text("txtHorizontal") });
