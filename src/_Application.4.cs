@@ -823,10 +823,12 @@ namespace _Common.Survey
           }
 
           string gap_fc_list = Data.Chains.GetString(dr, "ExpandedList");
-          // TrimEnd removes any trailing run of commas, spaces and the letters G, A and P, so
-          // trailing GAP entries produce no F 02 data.
-          charToTrim = new char[] { ',', ' ', 'G', 'A', 'P' };
+          // Trailing GAP entries, commas and spaces are removed, so they produce no F 02 data. A
+          // point name that only ends in G, A or P is kept whole.
+          charToTrim = new char[] { ',', ' ' };
           gap_fc_list = gap_fc_list.TrimEnd(charToTrim);
+          while (gap_fc_list == "GAP" || gap_fc_list.EndsWith(",GAP"))
+            gap_fc_list = gap_fc_list.Substring(0, gap_fc_list.Length - 3).TrimEnd(charToTrim);
           sStringArray = gap_fc_list.Split(seps);
 
           sTemp = "F 02 ";
