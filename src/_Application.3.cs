@@ -93,8 +93,8 @@ namespace _Common.Survey
 				WriteCalibrationRecords(segment_id, units, sw);
 				WriteChainRecords(segment_id, units, sw);
 				WritePrefixRecords(sw);
-				Data.CloseAndDispose(Segments);
 			}
+			Data.CloseAndDispose(Segments);
 		}
 
 		/// <summary>
@@ -263,6 +263,7 @@ namespace _Common.Survey
 						sw.WriteLine(rec);
 						PBar_Increment();
 					}
+					Data.CloseAndDispose(AxisTests);
 
 					// Level Data Record
 					SqlCeDataReader LevelTests = Data.LevelTests.CreateDataReader("IDX_Calibration_ID", calibration_id);
@@ -327,11 +328,13 @@ namespace _Common.Survey
 						sw.WriteLine(rec);
 						PBar_Increment();
 					}
+					Data.CloseAndDispose(LevelTests);
 					// Calibration remarks come after its tests and before its setups.
 					WriteRemarksRecords(Data.Calibrations.TableID, calibration_id, sw);
 					WriteSetupRecords(calibration_id, segment_units, sw);
 				}
 			}
+			Data.CloseAndDispose(Calibrations);
 			WriteTapingRecords(segment_units, sw);
 		}
 
@@ -349,9 +352,11 @@ namespace _Common.Survey
 			try
 			{
 				Setups = Data.Setups.CreateDataReader("IDX_Calibration_ID", TapingCalibrationID);
-				// Returns without closing the reader when it has no row.
 				if (!Data.Read(Setups))
+				{
+					Data.CloseAndDispose(Setups);
 					return;
+				}
 				Data.CloseAndDispose(Setups);
 			}
 			catch { }
@@ -501,10 +506,10 @@ namespace _Common.Survey
 					sw.WriteLine(rec);
 					PBar_Increment();
 				}
+				Data.CloseAndDispose(AxisTests);
 
 				WriteRemarksRecords(Data.Calibrations.TableID, calibration_id, sw);
 				WriteSetupRecords(calibration_id, segment_units, sw);
-				Data.CloseAndDispose(Calibrations);
 				// The end marker follows all tape setups and observations, so everything in
 				// between belongs to the tape block.
 				rec = "R 00 00:00:00 12/31/99";
@@ -514,6 +519,7 @@ namespace _Common.Survey
 				rec = FormatMethods.FixedLengthLeft(rec, " ", 80);
 				sw.WriteLine(rec);
 			}
+			Data.CloseAndDispose(Calibrations);
 		}
 
 		/// <summary>
@@ -619,7 +625,12 @@ namespace _Common.Survey
 					WriteRemarksRecords(Data.Setups.TableID, setup_id, sw);
 					WriteObservationRecords(setup_id, segment_units, sw);
 				}
+				else
+				{
+					Data.CloseAndDispose(PointList);
+				}
 			}
+			Data.CloseAndDispose(Setups);
 		}
 
 		/// <summary>
@@ -758,7 +769,12 @@ namespace _Common.Survey
 						PBar_Increment();
 					}
 				}
+				else
+				{
+					Data.CloseAndDispose(PointList);
+				}
 			}
+			Data.CloseAndDispose(Observations);
 		}
 
 		#endregion

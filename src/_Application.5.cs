@@ -694,9 +694,8 @@ namespace _Common.Survey
 				string ctlfile_id = Data.Segments.GetString(rdr,"ID");
 
 				WriteControlPointRecords(ctlfile_id, sw);
-
-				Data.CloseAndDispose(rdr);
 			}
+			Data.CloseAndDispose(rdr);
 		}
 
 		private void WriteControlPointRecords(string CTLfile_id, StreamWriter sw)
