@@ -684,6 +684,7 @@ namespace _Common.Survey
                     }
                     else
                     {
+                        this.Data.CloseAndDispose(rsRemark);
                         // With no remark row to delete, a marker still ends the line here, so no
                         // remark holding the marker text is inserted.
                         if(tBool)
@@ -752,9 +753,10 @@ namespace _Common.Survey
         {
             // Tracks whether the log header has been written. It doubles as the return value.
             bool banner = false;
+            System.Data.SqlServerCe.SqlCeResultSet rsChain = null;
             try
             {
-                System.Data.SqlServerCe.SqlCeResultSet rsChain = this.Data.Chains.CreatePrimaryResultSet();
+                rsChain = this.Data.Chains.CreatePrimaryResultSet();
                 if(rsChain != null)
                 {
                     while(((System.Data.Common.DbDataReader)rsChain).Read())
@@ -814,6 +816,7 @@ namespace _Common.Survey
             {
                 // Any failure is shown in a message box and ends the loop. The return value still
                 // shows whether a mismatch was logged before the failure.
+                this.Data.CloseAndDispose(rsChain);
                 System.Windows.Forms.MessageBox.Show(ex.Message + " : \n\n" + ex.StackTrace);
             }
             return banner;

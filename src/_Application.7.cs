@@ -253,7 +253,10 @@ namespace _Common.Survey
         internal void DeletePointListValue(SqlCeResultSet rs, string point_name)
         {
             if (point_name == "")
+            {
+                Data.CloseAndDispose(rs);
                 return;
+            }
 
             string prefix = "";
             string suffix = "";
@@ -271,18 +274,21 @@ namespace _Common.Survey
 
             // Names without both a letter prefix and a digit part are never stored by
             // AddPointListValue, so there is nothing to decrement.
-            if (prefix == "")
+            if (prefix == "" || suffix == "")
+            {
+                Data.CloseAndDispose(rs);
                 return;
-
-            if (suffix == "")
-                return;
+            }
 
             SqlCeResultSet point_rs = null;
             if (rs == null)
             {
                 point_rs = Data.PointList.CreateResultSet("IDX_PointName", new object[] { point_name });
                 if (!Data.Read(point_rs))
+                {
+                    Data.CloseAndDispose(point_rs);
                     return;
+                }
             }
             else
             {
@@ -1148,9 +1154,8 @@ namespace _Common.Survey
             {
                 next_num = Data.PointNames.GetInt32(point_prefix_rs, "NextNumber");
                 ++next_num;
-
-                Data.CloseAndDispose(point_prefix_rs);
             }
+            Data.CloseAndDispose(point_prefix_rs);
 
             string return_point = prefix + next_num.ToString().Trim();
             // Names over 8 characters are not proposed, and "" is returned instead.
@@ -1203,9 +1208,8 @@ namespace _Common.Survey
             {
                 next_num = Data.ChainNames.GetInt32(chain_prefix_rs, "NextNumber");
                 ++next_num;
-
-                Data.CloseAndDispose(chain_prefix_rs);
             }
+            Data.CloseAndDispose(chain_prefix_rs);
 
             string return_chain = prefix + next_num.ToString().Trim();
             if (return_chain.Length > 8)
